@@ -221,7 +221,7 @@ namespace LANNOLOR.Amelia.ResultView
         /// null when the subsection is not a dictionary, and the caller then throws on its first
         /// property set.
         /// </summary>
-        private IStyleAppearance _NewStyleAppearanceByType(ResultMapView mapView, StypeAppearanceEnum type, Dictionary<string, object> appearanceStyle)
+        private IStyleAppearance _NewStyleAppearanceByType(Views.ResultMapView mapView, StypeAppearanceEnum type, Dictionary<string, object> appearanceStyle)
         {
 
             switch (type)
@@ -269,7 +269,7 @@ namespace LANNOLOR.Amelia.ResultView
         /// sections, and other entries are skipped. A missing key in a section throws
         /// KeyNotFoundException.
         /// </summary>
-        public List<IStyleAppearance> DeserializeStypeAppearance(ResultMapView mapView, Dictionary<string, object> styleSectionsPropValues)
+        public List<IStyleAppearance> DeserializeStypeAppearance(Views.ResultMapView mapView, Dictionary<string, object> styleSectionsPropValues)
         {
             List<IStyleAppearance> lst = new List<IStyleAppearance>();
 

@@ -1,4 +1,3 @@
-using LANNOLOR.Amelia.ResultView.Explorer;
 using LANNOLOR.ResultPresenter.ResultTocControl.Interface.TreeNodeData;
 
 namespace LANNOLOR.Amelia.ResultView.Views

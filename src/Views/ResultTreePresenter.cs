@@ -68,7 +68,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
       /// Replaces the map selection with the supplied one: the map is cleared first, then only the
       /// element types present in the data are re-selected.
       /// </summary>
-      private void ShowSelection(object sender, EventArgs<SelectionData> e)
+      private void ShowSelection(object sender, LANNOLOR.Services.EventArgs<SelectionData> e)
       {
          var mapProvider = WorkItem.Services.Get<IMapViewAccessor>();
          if (mapProvider == null) return;
@@ -90,7 +90,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
       /// Fills the caller's selection data either from a saved selection (when an ID is given) or
       /// from what is currently selected on the map.
       /// </summary>
-      private void GetSelection(object sender, EventArgs<SelectionData> e)
+      private void GetSelection(object sender, LANNOLOR.Services.EventArgs<SelectionData> e)
       {
          string id = e.Item.ID;
 
@@ -126,7 +126,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
       /// Appends the IDs of all stored selections to the caller's list; nothing is added when no
       /// data source is open.
       /// </summary>
-      private void GetSelectionIDs(object sender, EventArgs<IList<string>> e)
+      private void GetSelectionIDs(object sender, LANNOLOR.Services.EventArgs<IList<string>> e)
       {
          var dataProvider = WorkItem.Services.Get<DataModule.Interface.Services.IDataTableContainer>();
          if (dataProvider == null || dataProvider.DataSource == null) return;

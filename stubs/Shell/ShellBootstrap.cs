@@ -1,0 +1,157 @@
+// Example host: the part of the Amelia shell that loads the ResultView module. It builds the root
+// WorkItem with the shell's workspaces, UI site and services, loads the module, and plays the
+// shell's and the other modules' part in the events the module listens to. Tests reuse it to
+// build the same root WorkItem without showing the form.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows.Forms;
+using LANNOLOR.Amelia.DataModule.Interface.Services;
+using LANNOLOR.Amelia.Infrastructure.Interface;
+using LANNOLOR.Amelia.MapView.Interface.Services;
+using LANNOLOR.Amelia.ProjectLoaderPFS.Interface.Service;
+using LANNOLOR.Amelia.ProjectNodeData.Interface;
+using LANNOLOR.Amelia.ResultView;
+using LANNOLOR.Amelia.ResultView.Interface;
+using LANNOLOR.Amelia.SharedComponents.BackNode;
+using LANNOLOR.Amelia.SimulationModule.Interface.EventArgs;
+using LANNOLOR.Amelia.SysCommonModule.Interface.Services;
+using LANNOLOR.ResultPresenter.ResultDataService;
+using LANNOLOR.Services;
+using Microsoft.Practices.CompositeUI;
+using Microsoft.Practices.CompositeUI.EventBroker;
+using Microsoft.Practices.CompositeUI.WinForms;
+
+namespace AmeliaShell
+{
+    public class ShellBootstrap
+    {
+        public WorkItem RootWorkItem { get; } = new WorkItem();
+        public TabWorkspace LeftWorkspace { get; } = new TabWorkspace { Dock = DockStyle.Fill };
+        public TabWorkspace MdiWorkspace { get; } = new TabWorkspace { Dock = DockStyle.Fill };
+        public FlowLayoutPanel AnimationPage { get; } = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
+        public TextBox LogBox { get; } = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill };
+        public ProjectStatusManager ProjectStatus { get; } = new ProjectStatusManager();
+        public ProjectFile ProjectFile { get; } = new ProjectFile();
+        public MapViewAccessor MapView { get; private set; }
+        public DataTableContainer DataTables { get; } = new DataTableContainer();
+        public ProjectRootBackNode ProjectRoot { get; private set; }
+
+        public void Start()
+        {
+            ServiceLocator.Register("ResultDataService.TsContainerService", new TsContainerService());
+            RootWorkItem.Workspaces.Add(LeftWorkspace, "LeftTabWorkspace");
+            RootWorkItem.Workspaces.Add(MdiWorkspace, "ShellMdiContentWorkspace");
+            RootWorkItem.UIExtensionSites.RegisterSite("AnimationPage", AnimationPage);
+            MapView = new MapViewAccessor(Log);
+            RootWorkItem.Services.Add<ILogService>(new LogService(this));
+            RootWorkItem.Services.Add<IProjectStatusManager>(ProjectStatus);
+            RootWorkItem.Services.Add<IProjectFileOperations>(ProjectFile);
+            RootWorkItem.Services.Add<IMapViewAccessor>(MapView);
+            RootWorkItem.Services.Add<IDataTableContainer>(DataTables);
+            RootWorkItem.Items.AddNew<Module>().Load();
+            NewProject();
+        }
+
+        public void Log(string message)
+        {
+            LogBox.AppendText(message + Environment.NewLine);
+        }
+
+        public void Fire(string topic, EventArgs e)
+        {
+            RootWorkItem.EventTopics[topic].Fire(this, e, null, PublicationScope.Global);
+        }
+
+        /// <summary>As the simulation module does when a run has written its result files.</summary>
+        public void OpenResultFiles(IEnumerable<string> paths)
+        {
+            Fire("topic://RunSimulation/RunSimulationFinished", new RunSimEndEventArgs(paths.ToList()));
+        }
+
+        public void NewProject()
+        {
+            CloseProject();
+            ProjectRoot = new ProjectRootBackNode();
+            Fire("HookModuleToProjectRoot", new HookModuleEventArgs(ProjectRoot));
+            ProjectStatus.SetModified(false);
+        }
+
+        public void SaveProject(string path)
+        {
+            if (ProjectRoot == null)
+                return;
+            Fire("NotifyUpdateModuleProjectDataBeforeSave", new HookModuleEventArgs(ProjectRoot));
+            ProjectFile.LayoutManager.Clear();
+            Fire("topic://Shell/ProjectItemsLayoutRestoreOrSave", new LANNOLOR.Amelia.Infrastructure.Interface.EventArgs<bool>(false));
+            var moduleRoot = ProjectRoot.GetModuleActiveRootBackNode(ProjectFileReaderEnum.ProjectResult);
+            var nodes = new Dictionary<string, IProjectData>(moduleRoot.GetAllNodes());
+            nodes[moduleRoot.NodeSectionName] = moduleRoot.BackNodeProjectData;
+            ProjectFile.Save(path, nodes);
+            ProjectStatus.SetModified(false);
+        }
+
+        public void OpenProject(string path)
+        {
+            CloseProject();
+            var nodes = ProjectFile.Load(path);
+            ProjectRoot = new ProjectRootBackNode();
+            Fire("HookModuleToProjectRoot", new HookModuleEventArgs(ProjectRoot));
+            var moduleRoot = ProjectRoot.GetModuleActiveRootBackNode(ProjectFileReaderEnum.ProjectResult);
+            moduleRoot.SetNodesData(nodes);
+            LoadNodeData(moduleRoot, nodes);
+            Fire("topic://Shell/PreProjcetUpdated", new OpenOrNewProjectEventArgs(ProjectRoot));
+            var views = RootWorkItem.Services.Get<IResultModuleViewAccessor>();
+            foreach (var viewName in ProjectFile.LayoutManager.Sections.SelectMany(s => ProjectFile.LayoutManager.ItemLayoutProperties(s).Keys).ToList())
+            {
+                var view = views.GetViewFromName(viewName);
+                if (view != null)
+                    MdiWorkspace.Show(view);
+            }
+            Fire("topic://Shell/ProjectItemsLayoutRestoreOrSave", new LANNOLOR.Amelia.Infrastructure.Interface.EventArgs<bool>(true));
+            ProjectStatus.SetModified(false);
+        }
+
+        /// <summary>Hands each node its saved data, parents first, so that each builds its children.</summary>
+        private static void LoadNodeData(LANNOLOR.Amelia.Infrastructure.Interface.Interface.IBackNode node, IDictionary<string, IProjectData> nodes)
+        {
+            if (node == null || !nodes.TryGetValue(node.NodeSectionName, out var data))
+                return;
+            node.BackNodeProjectData = data;
+            for (int i = 0; i < node.GetSubNodeCount(); i++)
+                LoadNodeData(node.GetSubNode(i), nodes);
+        }
+
+        public void CloseProject()
+        {
+            if (ProjectRoot == null)
+                return;
+            Fire("topic://Shell/ProjectClosing", EventArgs.Empty);
+            ProjectRoot = null;
+            ProjectStatus.SetModified(false);
+        }
+
+        private class LogService : ILogService
+        {
+            private readonly ShellBootstrap _shell;
+            public LogService(ShellBootstrap shell) { _shell = shell; }
+            public void AddToView(string message, TraceEventType eventType)
+            {
+                _shell.Log(eventType + ": " + message);
+            }
+        }
+    }
+
+    /// <summary>The shell's project status: the main form's title shows when the project is modified.</summary>
+    public class ProjectStatusManager : IProjectStatusManager
+    {
+        public bool Modified { get; private set; }
+        public event EventHandler ModifiedChanged;
+        public void SetModified(bool modified)
+        {
+            Modified = modified;
+            ModifiedChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
