@@ -169,8 +169,8 @@ namespace LANNOLOR.Amelia.ResultView.Views {
                 map.HandleAnimationStateChanged(sender, e);
             }
 
-            // The file tree is locked whenever the animation is not running.
-            tsFileControl1.AnimationLock = (e.Item != AnimateState.Running);
+            // The file tree is locked while the animation is running.
+            tsFileControl1.AnimationLock = (e.Item == AnimateState.Running);
 
             if (e.Item == AnimateState.Running) {
                 var aniInfo = AnimateService.Instance.CurrentAnimateInfo;

@@ -85,10 +85,7 @@ namespace AmeliaShell
             Fire("NotifyUpdateModuleProjectDataBeforeSave", new HookModuleEventArgs(ProjectRoot));
             ProjectFile.LayoutManager.Clear();
             Fire("topic://Shell/ProjectItemsLayoutRestoreOrSave", new LANNOLOR.Amelia.Infrastructure.Interface.EventArgs<bool>(false));
-            var moduleRoot = ProjectRoot.GetModuleActiveRootBackNode(ProjectFileReaderEnum.ProjectResult);
-            var nodes = new Dictionary<string, IProjectData>(moduleRoot.GetAllNodes());
-            nodes[moduleRoot.NodeSectionName] = moduleRoot.BackNodeProjectData;
-            ProjectFile.Save(path, nodes);
+            ProjectFile.Save(path, ProjectRoot.CollectNodesData());
             ProjectStatus.SetModified(false);
         }
 
@@ -98,12 +95,10 @@ namespace AmeliaShell
             var nodes = ProjectFile.Load(path);
             ProjectRoot = new ProjectRootBackNode();
             Fire("HookModuleToProjectRoot", new HookModuleEventArgs(ProjectRoot));
-            var moduleRoot = ProjectRoot.GetModuleActiveRootBackNode(ProjectFileReaderEnum.ProjectResult);
-            moduleRoot.SetNodesData(nodes);
-            LoadNodeData(moduleRoot, nodes);
+            ProjectRoot.RestoreNodesData(nodes);
             Fire("topic://Shell/PreProjcetUpdated", new OpenOrNewProjectEventArgs(ProjectRoot));
             var views = RootWorkItem.Services.Get<IResultModuleViewAccessor>();
-            foreach (var viewName in ProjectFile.LayoutManager.Sections.SelectMany(s => ProjectFile.LayoutManager.ItemLayoutProperties(s).Keys).ToList())
+            foreach (var viewName in ProjectFile.LayoutManager.Sections.Values.SelectMany(s => s.Keys).ToList())
             {
                 var view = views.GetViewFromName(viewName);
                 if (view != null)
@@ -113,21 +108,12 @@ namespace AmeliaShell
             ProjectStatus.SetModified(false);
         }
 
-        /// <summary>Hands each node its saved data, parents first, so that each builds its children.</summary>
-        private static void LoadNodeData(LANNOLOR.Amelia.Infrastructure.Interface.Interface.IBackNode node, IDictionary<string, IProjectData> nodes)
-        {
-            if (node == null || !nodes.TryGetValue(node.NodeSectionName, out var data))
-                return;
-            node.BackNodeProjectData = data;
-            for (int i = 0; i < node.GetSubNodeCount(); i++)
-                LoadNodeData(node.GetSubNode(i), nodes);
-        }
-
         public void CloseProject()
         {
             if (ProjectRoot == null)
                 return;
             Fire("topic://Shell/ProjectClosing", EventArgs.Empty);
+            ProjectFile.LayoutManager.Clear();
             ProjectRoot = null;
             ProjectStatus.SetModified(false);
         }
@@ -140,18 +126,6 @@ namespace AmeliaShell
             {
                 _shell.Log(eventType + ": " + message);
             }
-        }
-    }
-
-    /// <summary>The shell's project status: the main form's title shows when the project is modified.</summary>
-    public class ProjectStatusManager : IProjectStatusManager
-    {
-        public bool Modified { get; private set; }
-        public event EventHandler ModifiedChanged;
-        public void SetModified(bool modified)
-        {
-            Modified = modified;
-            ModifiedChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
