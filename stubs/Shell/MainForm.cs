@@ -16,12 +16,13 @@ namespace AmeliaShell
             Text = "Amelia (example host)";
             Width = 1200;
             Height = 800;
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 300 };
+            var split = new SplitContainer { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(shell.LeftWorkspace);
-            var right = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 560 };
+            var right = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             right.Panel1.Controls.Add(shell.MdiWorkspace);
             right.Panel2.Controls.Add(shell.LogBox);
             split.Panel2.Controls.Add(right);
+            Load += (s, e) => { split.SplitterDistance = 300; right.SplitterDistance = right.Height - 120; };
             Controls.Add(split);
             Controls.Add(shell.AnimationPage);
             var menu = new MenuStrip();
