@@ -100,7 +100,7 @@ namespace LANNOLOR.Amelia.ResultView
                                         { "read_proj", dataProp.UseWorldFile},
                                         { "title", dataProp.Title},
                                         { "file_name", dataProp.FileName},
-                                        { "image_format", dataProp.ImageFormat.Guid}, 
+                                        { "image_format", dataProp.ImageFormat.Guid.ToString()}, 
                                         { "left_lx",dataProp.LowerLeftX},
                                         { "left_ly",dataProp.LowerLeftY},
                                         { "right_ux",dataProp.UpperRightX},

@@ -314,7 +314,7 @@ namespace LANNOLOR.Amelia.ResultView
                     {
                         var fillColor = (Color)featureStyleProps["fill_color"];
                         var outlineColor = (Color)featureStyleProps["outline_color"];
-                        var pointSize = (int)featureStyleProps["point_size"];
+                        var pointSize = (double)featureStyleProps["point_size"];
                         var pointStyle = (PointSymbolType)featureStyleProps["point_style"];
                         var outlineThickNess = (int)featureStyleProps["outline_thickness"];
                         var transparency = (int)featureStyleProps["layer_transparency"];

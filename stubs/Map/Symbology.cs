@@ -148,21 +148,21 @@ namespace LANNOLOR.MapSuite.UserControls.Symbology
     [Serializable]
     public class MapSuiteSymbologyPoint : MapSuiteSymbologyBase, ISymbologyPointDefaultSetting
     {
-        public IDictionary<SymbologyOption, ISymbologyPointFeatureStyle> PointStyles { get; } = new Dictionary<SymbologyOption, ISymbologyPointFeatureStyle>();
+        public IDictionary<SymbologyOption, ISymbologyPointFeatureStyle> PointStyles { get; } = new Dictionary<SymbologyOption, ISymbologyPointFeatureStyle> { { SymbologyOption.SingleSymbol, new MockupData.SymbologyFeatureStylePoint() } };
         public SizeRange GraduatedSizeRange { get; } = new SizeRange { SizeFrom = 8, SizeTo = 16 };
     }
 
     [Serializable]
     public class MapSuiteSymbologyLine : MapSuiteSymbologyBase, ISymbologyPolylineDefaultSetting
     {
-        public IDictionary<SymbologyOption, ISymbologyPolylineFeatureStyle> PolylineStyles { get; } = new Dictionary<SymbologyOption, ISymbologyPolylineFeatureStyle>();
+        public IDictionary<SymbologyOption, ISymbologyPolylineFeatureStyle> PolylineStyles { get; } = new Dictionary<SymbologyOption, ISymbologyPolylineFeatureStyle> { { SymbologyOption.SingleSymbol, new MockupData.SymbologyFeatureStyleLine() } };
         public SizeRange GraduatedThicknessRange { get; } = new SizeRange { SizeFrom = 2, SizeTo = 6 };
     }
 
     [Serializable]
     public class MapSuiteSymbologyArea : MapSuiteSymbologyBase, ISymbologyPolygonDefaultSetting
     {
-        public IDictionary<SymbologyOption, ISymbologyPolygonFeatureStyle> PolygonStyles { get; } = new Dictionary<SymbologyOption, ISymbologyPolygonFeatureStyle>();
+        public IDictionary<SymbologyOption, ISymbologyPolygonFeatureStyle> PolygonStyles { get; } = new Dictionary<SymbologyOption, ISymbologyPolygonFeatureStyle> { { SymbologyOption.SingleSymbol, new MockupData.SymbologyFeatureStyleArea() } };
     }
 }
 

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LANNOLOR.Amelia.ResultView.Views;
+using LANNOLOR.Chart.Map.ResultMapViewThinkgeo.BackgroundLayers;
+using LANNOLOR.Chart.Map.ResultMapWithToc;
+using LANNOLOR.Chart.TimeSeries;
+using LANNOLOR.Chart.TSPlot;
+using LANNOLOR.MapSuite.UserControls.Symbology;
+using LANNOLOR.MapSuite.UserControls.Symbology.Data.Interface;
+using LANNOLOR.ResultPresenter.ResultDataService.Interface;
+using LANNOLOR.ResultPresenter.ResultTocControl;
+using LANNOLOR.ResultPresenter.ResultTocControl.Interface.TreeNodeData;
+using Xunit;
+
+namespace ResultView.Tests
+{
+    public class ProjectTests
+    {
+        static string Temp(string name) => Path.Combine(Path.GetTempPath(), "rvproj_" + name);
+
+        static string SecondFile()
+        {
+            var p = Temp("second.res");
+            File.Copy(TestHost.DataPath("sample.res"), p, true);
+            return p;
+        }
+
+        // Runs a tree context-menu command; a dialog it opens gets the text typed and OK.
+        static void Menu(TsFileControl c, string text, string typed = null)
+        {
+            var t = new Timer { Interval = 50 };
+            t.Tick += (s, e) =>
+            {
+                var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+                if (f == null) return;
+                t.Stop();
+                TestHost.Find<TextBox>(f).Text = typed;
+                f.DialogResult = DialogResult.OK;
+            };
+            if (typed != null) t.Start();
+            c.TsTocTree.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
+            t.Dispose();
+            TestHost.Pump();
+        }
+
+        static TreeNode Node(TsTocTree tree, Func<TreeNode, bool> match)
+        {
+            IEnumerable<TreeNode> All(TreeNodeCollection c) => c.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+            return All(tree.Nodes).First(match);
+        }
+
+        [Fact]
+        public void TreeWithFolderAndFilesSavesAndOpensBack()
+        {
+            using (var host = new TestHost())
+            {
+                string a = TestHost.DataPath("sample.res"), b = SecondFile(), project = Temp("tree.rvp");
+                host.Open(a, b);
+                var tree = host.FileControl.TsTocTree;
+                Menu(host.FileControl, "New folder", "Rain events");
+                // The file goes into the folder as a drag onto it does.
+                var root = tree.ExportData();
+                var folder = root.Childs.OfType<TsFolderNode>().Single();
+                var fileB = root.Childs.OfType<TsFileNode>().Single(f => f.FilePath == b);
+                root.Childs.Remove(fileB);
+                folder.Add(fileB);
+                tree.LoadTsTree(root);
+                Node(tree, n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Link && n.Parent.Tag == fileB).Checked = false;
+
+                host.Shell.SaveProject(project);
+                host.Shell.CloseProject();
+                Assert.Empty(tree.ExportData().Childs);
+                host.Shell.OpenProject(project);
+
+                root = host.FileControl.TsTocTree.ExportData();
+                Assert.Equal(new[] { "Rain events", "sample.res" }, root.Childs.Select(c => c.Name).OrderBy(n => n));
+                var back = root.Childs.OfType<TsFolderNode>().Single().Childs.OfType<TsFileNode>().Single();
+                Assert.Equal(b, back.FilePath);
+                Assert.Equal(fileB.FileProperties.BeginDate, back.FileProperties.BeginDate);
+                Assert.Equal(fileB.FileProperties.TimeStep, back.FileProperties.TimeStep);
+                Assert.Equal(fileB.FileProperties.DataTypesContained.OrderBy(k => k.Key.ToString()), back.FileProperties.DataTypesContained.OrderBy(k => k.Key.ToString()));
+                Assert.Contains(false, back.FileProperties.DataTypesContained.Values);
+            }
+        }
+
+        [Fact]
+        public void MapLayersAndPlotSeriesComeBackAfterSaveAndOpen()
+        {
+            using (var host = new TestHost())
+            {
+                string a = TestHost.DataPath("sample.res"), project = Temp("layout.rvp"), png = Temp("back.png");
+                using (var bmp = new Bitmap(20, 20)) bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                host.Open(a);
+                var tree = host.FileControl.TsTocTree;
+                tree.SelectedNode = Node(tree, n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Node);
+                Menu(host.FileControl, "Show on result map");
+                var map = host.ModuleWorkItem.SmartParts.FindByType<ResultMapView>().Single();
+                map.AddBackgroundLayer(png, BackLayerType.Image);
+                var result = map.GetMapLayers().OfType<ResultStyleAppearance>().Single();
+                result.Color = Color.Gold;
+                ((MapSuiteSymbologyPoint)result.MapSuiteSymbology).PointStyles[SymbologyOption.SingleSymbol].PointSize = 12.5;
+                Node(tree, n => (n.Tag as string) == "N1").Checked = true;
+                Node(tree, n => (n.Tag as string) == "N3").Checked = true;
+                Menu(host.FileControl, "Plot time series");
+                var plot = host.ModuleWorkItem.SmartParts.FindByType<TSPlotView>().Single();
+                var plotCtrl = TestHost.Find<TsPlotView>(plot);
+                var ids = plotCtrl.AllPlottedItems.ToList();
+                Assert.Equal(2, ids.Count);
+                plotCtrl.UpdateChartStyles(new Dictionary<string, TimeSeriesChartStyle> { { TsPlotView.DefaultTarget, new TimeSeriesChartStyle { Title = "Levels", ShowGrid = false } } });
+
+                host.Shell.SaveProject(project);
+                host.Shell.CloseProject();
+                host.Shell.OpenProject(project);
+                TestHost.Pump();
+
+                var views = host.Shell.MdiWorkspace.SmartParts;
+                var map2 = views.OfType<ResultMapView>().Single();
+                var layers = map2.GetMapLayers().ToList();
+                var result2 = layers.OfType<ResultStyleAppearance>().Single();
+                Assert.Equal(Color.Gold, result2.Color);
+                Assert.Equal(12.5, ((MapSuiteSymbologyPoint)result2.MapSuiteSymbology).PointStyles[SymbologyOption.SingleSymbol].PointSize);
+                Assert.Equal(png, layers.OfType<BackLayerAppearance>().Single().GetBackGroudLayer().Path);
+                var plot2 = TestHost.Find<TsPlotView>(views.OfType<TSPlotView>().Single());
+                Assert.Equal(ids, plot2.AllPlottedItems);
+                var style = (IDictionary<string, object>)plot2.GetChartStyle(TsPlotView.DefaultTarget);
+                Assert.Equal("Levels", style["Title"]);
+                Assert.Equal(false, style["ShowGrid"]);
+            }
+        }
+    }
+}
