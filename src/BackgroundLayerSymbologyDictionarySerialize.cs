@@ -36,8 +36,8 @@ namespace LANNOLOR.Amelia.ResultView
                                       { "file_name", featureData.FileName},
                                       { "file_type", featureData.FeatureFileType}
                                   };
-                // Point, polyline and polygon sections go into the top-level dictionary, next to
-                // "symbol_basic" rather than inside it.
+                // Point, polyline and polygon sections go inside "symbol_basic", where the reader
+                // looks for them.
                 resultDic.Add("symbol_basic", symbolBasicDic);
 
                 // Each geometry section is written only when its symbology is present, so a reader
@@ -56,7 +56,7 @@ namespace LANNOLOR.Amelia.ResultView
                                          { "layer_transparency", pointSymbol.Transparency},
                                          { "symbol_style", pointSymbol.SymbolStyle},
                                      };
-                    resultDic.Add("symbol_point", symbolPointDic);
+                    symbolBasicDic.Add("symbol_point", symbolPointDic);
                 }
                 #region polyline
                 if (featureData.PolylineSymbology != null)
@@ -73,7 +73,7 @@ namespace LANNOLOR.Amelia.ResultView
                                           { "arrow_postion", polylineSymbol.PositionOfArrow},
                                           { "layer_transparency", polylineSymbol.Transparency},
                                       };
-                    resultDic.Add("symbol_polyline", symbolPolyLineDic);
+                    symbolBasicDic.Add("symbol_polyline", symbolPolyLineDic);
                 }
                 #endregion
                 if (featureData.PolygonSymbology != null)
@@ -88,7 +88,7 @@ namespace LANNOLOR.Amelia.ResultView
                                       { "outline_style", polygypnSymbol.OutlineStyle},
                                       { "layer_transparency", polygypnSymbol.Transparency},
                                   };
-                    resultDic.Add("symbol_polygon", symbolPolyghonddic);
+                    symbolBasicDic.Add("symbol_polygon", symbolPolyghonddic);
                 }
             }
             else if (uiData is IImageLayerSymbology)
@@ -115,7 +115,7 @@ namespace LANNOLOR.Amelia.ResultView
                 var dataProp = uiData as IThinkGeoRasterProps;
                 var symbolBasicDic = new Dictionary<string, object>()
                                     {
-                                        { "color",new object[]{dataProp.R,dataProp.G,dataProp.B}},
+                                        { "color",Color.FromArgb(dataProp.R,dataProp.G,dataProp.B)},
                                         { "raster_type", dataProp.ColorRasterType}, 
                                         { "transparency",dataProp.Transparency},
                                         { "file_name", dataProp.FileName??string.Empty}
@@ -154,9 +154,8 @@ namespace LANNOLOR.Amelia.ResultView
         public ISymbologyUIControlData DeserailizeSymbology(Dictionary<string, object> symbolProps)
         {
             var layerCatogary = (CustomerLayerCatogary)symbolProps["layer_type"];
-            // The geometry sections are looked up in this inner dictionary, not in the top-level
-            // one where the serializer puts them, so they are only restored if the layout reader
-            // nests them here.
+            // The geometry sections are looked up in this inner dictionary, where the serializer
+            // puts them.
             var symbolDic = symbolProps["symbol_basic"] as Dictionary<string, object>;
 
             // The factory must be assigned before this call, or it throws. The instance it returns

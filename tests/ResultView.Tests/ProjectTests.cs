@@ -4,7 +4,13 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using LANNOLOR.Amelia.ResultView;
+using LANNOLOR.Amelia.ResultView.Interface;
 using LANNOLOR.Amelia.ResultView.Views;
+using LANNOLOR.Amelia.ProjectNodeData.Interface;
+using ResultLayer = LANNOLOR.Chart.Map.ResultMapViewThinkgeo.ResultLayer;
+using LANNOLOR.Chart.TOC.Interface;
+using LANNOLOR.MapSuite.UserControls.Symbology.MockupData;
 using LANNOLOR.Chart.Map.ResultMapViewThinkgeo.BackgroundLayers;
 using LANNOLOR.Chart.Map.ResultMapWithToc;
 using LANNOLOR.Chart.TimeSeries;
@@ -129,6 +135,53 @@ namespace ResultView.Tests
                 var style = (IDictionary<string, object>)plot2.GetChartStyle(TsPlotView.DefaultTarget);
                 Assert.Equal("Levels", style["Title"]);
                 Assert.Equal(false, style["ShowGrid"]);
+            }
+        }
+    
+        static IEnumerable<string> Flat(object v, string path) => v is IDictionary<string, object> d
+            ? d.Where(kv => kv.Key != "layer_id").SelectMany(kv => Flat(kv.Value, path + "/" + kv.Key)) : new[] { path + "=" + v };
+
+        // Point, line and area symbologies (default styles, categories, labels) of result layers, and the
+        // feature-file and colour-raster symbologies of background layers, come back from the project file.
+        [Fact]
+        public void LayerSymbologiesRoundTripThroughTheProjectFile()
+        {
+            using (var host = new TestHost())
+            {
+                var map = (ResultMapView)host.Shell.RootWorkItem.Services.Get<IResultModuleViewAccessor>().GetViewFromName("ResultMapAtY2024D1H2M3S4MS5");
+                var layers = new List<IStyleAppearance>();
+                foreach (var type in new[] { NetElementType.Node, NetElementType.Link, NetElementType.Link })
+                {
+                    var a = new ResultStyleAppearance(ResultLayer.Create(Guid.NewGuid(), new TsItemSet("Item", type))) { Width = 5 };
+                    var sym = (MapSuiteSymbologyBase)(a.MapSuiteSymbology = layers.Count == 2 ? new MapSuiteSymbologyArea() : a.MapSuiteSymbology);
+                    sym.LabelField = "Id"; sym.FontSize = 11; sym.FontColor = Color.Olive; sym.SymbolField = "Value";
+                    var style = (sym as MapSuiteSymbologyPoint)?.PointStyles.Values.Single() ?? (sym as MapSuiteSymbologyLine)?.PolylineStyles.Values.Single()
+                        ?? (ISymbologyFeatureStyle)((MapSuiteSymbologyArea)sym).PolygonStyles.Values.Single();
+                    style.FillColor = Color.Orange; style.Transparency = 30;
+                    if (style is SymbologyFeatureStylePoint p) p.PointSize = 6.5;
+                    if (style is SymbologyFeatureStyleLine l) { l.LineThickness = 4; l.PositionOfArrow = PositionOfArrow.End; }
+                    if (style is SymbologyFeatureStyleArea r) r.OutlineStyle = ThinkGeo.MapSuite.Core.LineDashStyle.Dot;
+                    sym.SpecifiedSymbols.Add(new SymbologyCategorySetting { SymbolFeature = style, SymbolType = SymbologyOption.Category, Value = "1", Description = "one", IsOthersStyle = true });
+                    layers.Add(a);
+                }
+                map.AddBackgroundLayer("features.shp", BackLayerType.FeatureFile);
+                map.AddBackgroundLayer("raster.tif", BackLayerType.FeatureFile);
+                var backs = map.GetMapLayers().OfType<BackLayerAppearance>().ToList();
+                var ff = (FeatureFileLayerSymbologyData)backs[1].DataSource;
+                ff.PointSymbology.PointSize = 3.5; ff.PolylineSymbology.LineThickness = 7; ff.PolygonSymbology.FillColor = Color.Teal;
+                backs[0].DataSource = new ThinkGeoRasterSymbologyData { R = 10, G = 20, B = 30, FileName = "raster.tif" };
+                layers.AddRange(backs);
+
+                var serializer = new StyleAppearancePfsSerializer();
+                var saved = serializer.SerializeStypeAppearance(layers);
+                var project = Temp("symbology.rvp");
+                host.Shell.ProjectFile.LayoutManager.AddItemPropertyValuePair("Test", "map", saved);
+                host.Shell.ProjectFile.Save(project, new Dictionary<string, IProjectData>());
+                host.Shell.ProjectFile.LayoutManager.Clear();
+                host.Shell.ProjectFile.Load(project);
+                var loaded = (Dictionary<string, object>)host.Shell.ProjectFile.LayoutManager.ItemLayoutProperties("Test")["map"];
+                var back = serializer.SerializeStypeAppearance(serializer.DeserializeStypeAppearance(map, loaded));
+                Assert.Equal(Flat(saved, "").OrderBy(x => x), Flat(back, "").OrderBy(x => x));
             }
         }
     }
