@@ -37,7 +37,7 @@ namespace AmeliaShell
             {
                 using (var dialog = new SaveFileDialog { Filter = "Project (*.rvp)|*.rvp" })
                     if (dialog.ShowDialog(this) == DialogResult.OK)
-                        _shell.SaveProject(dialog.FileName);
+                        Run(() => _shell.SaveProject(dialog.FileName));
             });
             project.DropDownItems.Add("Close", null, (s, e) => _shell.CloseProject());
             menu.Items.Add(file);

@@ -120,6 +120,7 @@ namespace ResultView.Tests
 
                 host.Shell.SaveProject(project);
                 host.Shell.CloseProject();
+                Assert.Empty(host.Shell.MdiWorkspace.SmartParts);
                 host.Shell.OpenProject(project);
                 TestHost.Pump();
 
