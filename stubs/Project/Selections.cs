@@ -33,7 +33,7 @@ namespace LANNOLOR.Amelia.MapView.Interface.Services
         public void SetSelectionMuids(string tableName, IEnumerable<string> muids)
         {
             _selected[tableName] = muids.ToList();
-            _log?.Invoke("Map selection " + tableName + ": " + string.Join(", ", _selected[tableName]));
+            if (_selected[tableName].Count > 0) _log?.Invoke("Map selection " + tableName + ": " + string.Join(", ", _selected[tableName]));
         }
 
         public IList<string> GetSelectedMuids(string tableName)

@@ -245,7 +245,12 @@ namespace LANNOLOR.ResultPresenter.ResultTocControl
                 if (!string.IsNullOrWhiteSpace(name)) TsTocTree.NewFolder(name);
             });
             m.Items.Add(sel);
-            Add(sel.DropDownItems, "Saved selections...", () => _selectionId = Ask("Saved selections", null, s.RequestSelectionIDs()) ?? _selectionId);
+            Add(sel.DropDownItems, "Saved selections...", () =>
+            {
+                var ids = s.RequestSelectionIDs();
+                if (ids.Count == 0) MessageBox.Show(this, "No saved selections.", "Saved selections");
+                else _selectionId = Ask("Saved selections", null, ids) ?? _selectionId;
+            });
             var useSaved = Add(sel.DropDownItems, "Select elements of saved selection", () => TsTocTree.CheckElements(s.RequestSelection(_selectionId)));
             Add(sel.DropDownItems, "Select elements of the map's selection", () => TsTocTree.CheckElements(s.RequestSelection(null)));
             var show = Add(sel.DropDownItems, "Show selection on map", () => s.RequestShowSelection(s.RequestSelection(_selectionId)));

@@ -28,7 +28,7 @@ namespace AmeliaShell
             var menu = new MenuStrip();
             var file = new ToolStripMenuItem("File");
             file.DropDownItems.Add("Open result files...", null, (s, e) => Pick("Result files (*.res)|*.res|All files|*.*", true, p => _shell.OpenResultFiles(p)));
-            file.DropDownItems.Add("Open model data...", null, (s, e) => Pick("Selections (*.txt)|*.txt|All files|*.*", false, p => _shell.DataTables.Load(p[0])));
+            file.DropDownItems.Add("Open model data...", null, (s, e) => Pick("Selections (*.txt)|*.txt|All files|*.*", false, p => { _shell.DataTables.Load(p[0]); _shell.Log("Model data opened: " + p[0]); }));
             file.DropDownItems.Add("Exit", null, (s, e) => Close());
             var project = new ToolStripMenuItem("Project");
             project.DropDownItems.Add("New", null, (s, e) => _shell.NewProject());
