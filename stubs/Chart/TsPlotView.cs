@@ -30,7 +30,7 @@ namespace LANNOLOR.Chart.TSPlot
         readonly List<Series> _series = new List<Series>();
         readonly List<string> _targets = new List<string>();
         readonly Dictionary<string, TimeSeriesChartStyle> _styles = new Dictionary<string, TimeSeriesChartStyle>();
-        readonly TreeView _legend = new TreeView { Dock = DockStyle.Right, Width = 170, AllowDrop = true, HideSelection = false };
+        readonly TreeView _legend = new TreeView { Dock = DockStyle.Right, Width = 170, AllowDrop = true, HideSelection = false, ShowNodeToolTips = true };
         readonly ContextMenuStrip _menu = new ContextMenuStrip();
         DateTime? _cursor;
 
@@ -99,17 +99,16 @@ namespace LANNOLOR.Chart.TSPlot
             Changed(items.Count > 0);
         }
 
-        // Replaces the data of plotted series with the same id; each keeps its target (and values when the new data has none).
+        // Replaces the values of plotted series with the same id; each keeps its name, unit, target and null value.
         public void UpdateTsData(IEnumerable<TimeSeriesDataEx> data)
         {
             var any = false;
             foreach (var d in data)
             {
                 var s = _series.FirstOrDefault(x => Same(x.D.Id, d.Id));
-                if (s == null || s.D == d) continue;
-                d.Target = s.D.Target;
-                if (d.XValues == null) { d.XValues = s.D.XValues; d.YValues = s.D.YValues; }
-                s.D = d;
+                if (s == null || s.D == d || d.XValues == null) continue;
+                s.D.XValues = d.XValues;
+                s.D.YValues = d.YValues;
                 any = true;
             }
             Changed(any);
@@ -169,7 +168,7 @@ namespace LANNOLOR.Chart.TSPlot
                 var tn = _legend.Nodes.Add(t);
                 tn.Tag = t;
                 foreach (var s in _series.Where(x => x.D.Target == t))
-                    tn.Nodes.Add(new TreeNode(s.D.Name ?? s.D.Id) { Tag = s.D, ForeColor = s.St.LineColor });
+                    tn.Nodes.Add(new TreeNode(s.D.Name ?? s.D.Id) { Tag = s.D, ForeColor = s.St.LineColor, ToolTipText = s.D.ElementId });
             }
             _legend.ExpandAll();
             _legend.EndUpdate();

@@ -177,10 +177,11 @@ namespace LANNOLOR.ResultPresenter.ResultTocControl
             Raise(TsNodeAction.Update, p);
         }
 
-        protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
+        // Selects on right mouse down, before the context menu opens and reads the selection.
+        protected override void OnMouseDown(MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Right) SelectedNode = e.Node;
-            base.OnNodeMouseClick(e);
+            if (e.Button == MouseButtons.Right) SelectedNode = GetNodeAt(e.Location) ?? SelectedNode;
+            base.OnMouseDown(e);
         }
 
         protected override void OnItemDrag(ItemDragEventArgs e)
