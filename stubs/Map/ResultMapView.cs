@@ -103,6 +103,8 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         internal void Clear()
         {
             _pickSet = null;
+            _step0 = 0;
+            _time = null;
             Cursor = Cursors.Default;
             SetLayers(new IStyleAppearance[0]);
         }

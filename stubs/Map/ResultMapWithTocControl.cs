@@ -54,6 +54,7 @@ namespace LANNOLOR.Chart.Map.ResultMapWithToc
             _toc.Items.Clear();
             foreach (var a in MapView.Layers) _toc.Items.Add(a, a.Visible);
             _filling = false;
+            _toc.Invalidate();
         }
 
         // Adds the file's item set as a layer at the given position (0 = top); the same layer is not added twice.

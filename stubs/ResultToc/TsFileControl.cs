@@ -177,6 +177,13 @@ namespace LANNOLOR.ResultPresenter.ResultTocControl
             Raise(TsNodeAction.Update, p);
         }
 
+        // A right press selects the node under it before the context menu opens.
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right && GetNodeAt(e.Location) != null) SelectedNode = GetNodeAt(e.Location);
+            base.OnMouseDown(e);
+        }
+
         protected override void OnNodeMouseClick(TreeNodeMouseClickEventArgs e)
         {
             if (e.Button == MouseButtons.Right) SelectedNode = e.Node;
