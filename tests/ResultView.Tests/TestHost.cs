@@ -56,6 +56,7 @@ namespace ResultView.Tests
 
         public void Dispose()
         {
+            Shell.CloseProject();
             Form.Dispose();
         }
     }
