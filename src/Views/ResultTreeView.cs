@@ -241,9 +241,10 @@ namespace LANNOLOR.Amelia.ResultView.Views {
             var runItemEnable = statusDict[AniBarButton.Pause] || statusDict[AniBarButton.Run];
             foreach (var kv in AniButtonsMapping) {
                 var btn = kv.Value;
-                if ((int)AniBarButton.Prev == (int)kv.Key || (int)AniBarButton.Next == (int)kv.Key)
+                if ((int)AniBarButton.Prev == (int)kv.Key || (int)AniBarButton.Next == (int)kv.Key) {
                     btn.Enabled = runItemEnable;
-                else if (AniBarButton.Run == kv.Key) {
+                    btn.Tag = kv.Key;
+                } else if (AniBarButton.Run == kv.Key) {
                     btn.Enabled = runItemEnable;
                     btn.Caption = statusDict[AniBarButton.Pause] ? "Pause" : "Run";
                     btn.Tag = statusDict[AniBarButton.Pause] ? AniBarButton.Pause : AniBarButton.Run;
