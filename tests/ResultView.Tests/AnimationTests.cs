@@ -1,0 +1,234 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraBars.Ribbon;
+using LANNOLOR.Amelia.ResultView.Views;
+using LANNOLOR.ResultPresenter.ResultTocControl.Interface;
+using Xunit;
+using MapControl = LANNOLOR.Chart.Map.ResultMapViewThinkgeo.ResultMapView;
+
+namespace ResultView.Tests
+{
+    // Jobs 7 and 8. AnimateService is a process-wide singleton: each test starts and leaves it afresh, as a new program would.
+    public class AnimationTests : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        static AnimateService Svc => AnimateService.Instance;
+        readonly TestHost _host;
+        readonly List<string> _messages = new List<string>();
+
+        public AnimationTests()
+        {
+            Fresh();
+            _host = new TestHost();
+            _host.Open(TestHost.DataPath("sample.res"));
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+            Fresh();
+        }
+
+        static void Fresh()
+        {
+            Svc.OnAnimationStateChanged(AnimateState.AnimationStop);
+            foreach (var f in typeof(AnimateService).GetFields(Any))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(Svc, null);
+                else if (f.GetValue(Svc) is IDictionary d) d.Clear();
+            typeof(AnimateService).GetProperty("CurrentAnimateInfo").SetValue(Svc, null);
+            typeof(AnimateService).GetProperty("AnimationState").SetValue(Svc, AnimateState.Initialized);
+            Svc.Interval = 200;
+        }
+
+        ToolStrip Group => _host.Shell.AnimationPage.Controls.OfType<RibbonPageGroup>().Single();
+        ToolStripButton Btn(int i) => Group.Items.OfType<ToolStripButton>().ElementAt(i); // <<, Run, >>, |<<, Faster, Slower, Save to AVI
+        TrackBar Track => (TrackBar)Group.Items.OfType<ToolStripControlHost>().Single().Control;
+        IEnumerable<ResultMapView> Maps => _host.Shell.MdiWorkspace.SmartParts.OfType<ResultMapView>();
+        static int StepOf(ResultMapView m) => (int)typeof(MapControl).GetField("_step0", Any).GetValue(m.Map);
+        int Step => Svc.CurrentAnimateInfo.StepNo1;
+
+        // Selects the tree node with the text and runs a context-menu command on it.
+        void Tree(string node, string command)
+        {
+            var tree = _host.FileControl.TsTocTree;
+            tree.SelectedNode = All(tree.Nodes).First(n => n.Text.StartsWith(node));
+            tree.ContextMenuStrip.Items.OfType<ToolStripItem>().First(i => i.Text == command).PerformClick();
+            TestHost.Pump();
+        }
+
+        static IEnumerable<TreeNode> All(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+
+        static void PumpUntil(Func<bool> done)
+        {
+            for (var end = DateTime.Now.AddSeconds(10); !done() && DateTime.Now < end; Thread.Sleep(10)) Application.DoEvents();
+            Assert.True(done());
+        }
+
+        // Runs a modal call; message boxes are recorded by text and closed, other forms go to the handler (after the tick, so that
+        // the message boxes it raises are seen too).
+        void Modal(Action call, Action<Form> handle)
+        {
+            bool busy = false;
+            using (var t = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x != _host.Form);
+                    var text = f?.GetType().GetField("msgbox_text", Any)?.GetValue(f) as string;
+                    if (text != null) { _messages.Add(text); f.Close(); }
+                    else if (f != null && !busy) { busy = true; f.BeginInvoke((Action)(() => { handle(f); busy = false; })); }
+                };
+                t.Start();
+                call();
+            }
+        }
+
+        // Types into the field (a number field's own text box, as a user clearing it does).
+        static void Set(Form f, string name, string text)
+        {
+            var c = f.Controls.Find(name, true).Single();
+            (c.Controls.OfType<TextBox>().FirstOrDefault() ?? c).Text = text;
+            if (c is NumericUpDown u && text != "") u.Value = decimal.Parse(text);
+        }
+
+        [Fact]
+        public void RunMovesTheStepsThatMapsAndPlotsDrawAndTheTrackFollows()
+        {
+            Assert.False(Btn(1).Enabled);
+            Tree("Discharge", "Show on result map");
+            Tree("Water Level", "Plot time series");
+            var map = Maps.Single();
+            var plot = TestHost.Find<LANNOLOR.Chart.TSPlot.TsPlotView>(_host.Shell.MdiWorkspace.SmartParts.OfType<TSPlotView>().Single());
+            Assert.True(Btn(1).Enabled && Track.Enabled);
+
+            Btn(1).PerformClick();
+            Assert.Equal("Pause", Btn(1).Text);
+            PumpUntil(() => Step >= 4);
+            Btn(1).PerformClick();
+            Assert.Equal(AnimateState.Pause, Svc.AnimationState);
+            int step = Step;
+            Assert.Equal(step - 1, StepOf(map));
+            Assert.Equal(Svc.CurrentAnimateInfo.Axes.DateTimes[step - 1], typeof(LANNOLOR.Chart.TSPlot.TsPlotView).GetField("_cursor", Any).GetValue(plot));
+            Assert.Equal(10 * step / 14, Track.Value);
+
+            // Dragging the track seeks to TotalTimeSteps * value / 10 (+1 below the end).
+            Track.Value = 5;
+            Assert.Equal(8, Step);
+            Assert.Equal(7, StepOf(map));
+            Assert.Equal(5, Track.Value);
+            Track.Value = 10;
+            Assert.Equal(14, Step);
+        }
+
+        [Fact]
+        public void ButtonsStepAndTimeAndTheEndOrAClosedMapResetsTheBar()
+        {
+            Tree("Discharge", "Show on result map");
+            Btn(2).PerformClick();
+            Btn(2).PerformClick();
+            Btn(2).PerformClick();
+            Assert.Equal(3, Step);
+            Btn(0).PerformClick();
+            Assert.Equal(2, Step);
+            Assert.Equal(1, StepOf(Maps.Single()));
+            Btn(3).PerformClick();
+            Assert.Equal(1, Step);
+            Btn(5).PerformClick();
+            Assert.Equal(400, Svc.Interval);
+            for (int i = 0; i < 5; i++) Btn(4).PerformClick();
+            Assert.Equal(AnimateService.MinInterval, Svc.Interval);
+            Assert.False(Btn(4).Enabled);
+
+            Btn(1).PerformClick();
+            PumpUntil(() => Svc.AnimationState == AnimateState.Over);
+            Assert.Equal(14, Step);
+            Assert.Equal(0, Track.Value);
+            Assert.Equal("Run", Btn(1).Text);
+
+            // A second map joins; closing one while running stops and resets the bar, and Run starts the rest again.
+            Tree("Water Level", "Show on result map");
+            var maps = Maps.ToList();
+            Btn(1).PerformClick();
+            PumpUntil(() => Step >= 3);
+            _host.Shell.MdiWorkspace.Close(maps[0]);
+            Assert.Equal(AnimateState.AnimationStop, Svc.AnimationState);
+            Assert.Equal("Run", Btn(1).Text);
+            Btn(1).PerformClick();
+            Assert.Equal(1, Step);
+            PumpUntil(() => Step >= 3);
+            Assert.Equal(Step - 1, StepOf(maps[1]));
+            Assert.Equal(14, Svc.StepsCount);
+        }
+
+        [Fact]
+        public void SaveToAviWritesTheChosenStepsAsFrames()
+        {
+            Tree("Discharge", "Show on result map");
+            var path = Path.Combine(Path.GetTempPath(), "anim-test.avi");
+            File.Delete(path);
+            var saved = new List<int>();
+            Svc.TimeStepMoved += (s, e) => saved.Add(e.Item.StepNo1);
+            Modal(() => Btn(6).PerformClick(), f =>
+            {
+                Set(f, "numericUpDownStartTS", "3");
+                Set(f, "numericUpDownSaveEvery", "2");
+                Set(f, "numericUpDownFPS", "5");
+                Set(f, "textBoxAviFileName", path);
+                ((Button)f.Controls.Find("buttonSaveAvi", true)[0]).PerformClick();
+            });
+            Assert.Empty(_messages);
+            Assert.Equal(new[] { 3, 5, 7, 9, 11, 13 }, saved);
+
+            var size = Maps.Single().GetAnimationRectangle().Size;
+            var avi = File.ReadAllBytes(path);
+            int I(int at) => BitConverter.ToInt32(avi, at);
+            int Find(string fcc) => System.Text.Encoding.ASCII.GetString(avi).IndexOf(fcc) + 8;
+            Assert.Equal(avi.Length - 8, I(4));
+            int avih = Find("avih"), strh = Find("strh"), frame = (size.Width * 3 + 3) / 4 * 4 * size.Height;
+            Assert.Equal(new[] { 200000, 6, size.Width, size.Height }, new[] { I(avih), I(avih + 16), I(avih + 32), I(avih + 36) });
+            Assert.Equal(new[] { 1000, 5000, 6 }, new[] { I(strh + 20), I(strh + 24), I(strh + 32) });
+            int movi = Find("movi") - 4;
+            for (int i = 0; i < 6; i++)
+                Assert.Equal(frame, I(movi + i * (frame + 8) + 4));
+            Assert.Equal(6 * 16, I(movi + 6 * (frame + 8) + 4));
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void SaveToAviSaysWhenThereIsNothingToSaveAndRefusesBadInput()
+        {
+            Modal(() => Btn(6).PerformClick(), f => f.Close());
+            Tree("Discharge", "Show on result map");
+            _host.Shell.MdiWorkspace.Close(Maps.Single()); // the map stays cached, without steps
+            Modal(() => Btn(6).PerformClick(), f => f.Close());
+            Assert.Equal(new[] { "There are no result map views, no animation can be found.", "There are no animation steps." }, _messages);
+            _messages.Clear();
+
+            Tree("Discharge", "Show on result map");
+            var path = Path.Combine(Path.GetTempPath(), "anim-refused.avi");
+            File.Delete(path);
+            var cases = new[] // start, end, save every, path
+            {
+                new[] { "1", "5", "", path }, new[] { "6", "5", "1", path }, new[] { "1", "5", "1", "" }, new[] { "1", "5", "1", Path.Combine(path, "x.avi") },
+            };
+            int n = 0;
+            Modal(() => Btn(6).PerformClick(), f =>
+            {
+                if (n == cases.Length) { f.Close(); return; }
+                var c = cases[n++];
+                var names = new[] { "numericUpDownStartTS", "numericUpDownEndTS", "numericUpDownSaveEvery", "textBoxAviFileName" };
+                for (int i = 0; i < 4; i++) Set(f, names[i], c[i]);
+                ((Button)f.Controls.Find("buttonSaveAvi", true)[0]).PerformClick();
+            });
+            Assert.Equal(new[] { "The input value has to be numeric", "Time step must be an integer", "Please input proper file path and file name" }, _messages.Take(3));
+            Assert.StartsWith("Error occurred when saving the AVI.", _messages[3]); // a path that cannot be created
+            Assert.False(File.Exists(path));
+        }
+    }
+}
