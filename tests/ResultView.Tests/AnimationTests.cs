@@ -54,15 +54,7 @@ namespace ResultView.Tests
         int Step => Svc.CurrentAnimateInfo.StepNo1;
 
         // Selects the tree node with the text and runs a context-menu command on it.
-        void Tree(string node, string command)
-        {
-            var tree = _host.FileControl.TsTocTree;
-            tree.SelectedNode = All(tree.Nodes).First(n => n.Text.StartsWith(node));
-            tree.ContextMenuStrip.Items.OfType<ToolStripItem>().First(i => i.Text == command).PerformClick();
-            TestHost.Pump();
-        }
-
-        static IEnumerable<TreeNode> All(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+        void Tree(string node, string command) => _host.TreeCommand(command, _host.TreeNodes.First(n => n.Text.StartsWith(node)));
 
         static void PumpUntil(Func<bool> done)
         {

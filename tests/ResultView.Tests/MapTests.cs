@@ -37,18 +37,9 @@ namespace ResultView.Tests
             return itemSet == null ? f : f.Nodes.Cast<TreeNode>().First(n => n.Text.StartsWith(itemSet));
         }
 
-        static void Menu(TestHost host, TreeNode node, string text)
-        {
-            host.FileControl.TsTocTree.SelectedNode = node;
-            host.FileControl.TsTocTree.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
-            TestHost.Pump();
-        }
-
-        static ResultMapView[] Maps(TestHost host) => host.Shell.MdiWorkspace.SmartParts.OfType<ResultMapView>().ToArray();
-
         static ResultMapView ShowOnMap(TestHost host, string file, string itemSet)
         {
-            Menu(host, Node(host, file, itemSet), "Show on result map");
+            host.TreeCommand("Show on result map", Node(host, file, itemSet));
             return (ResultMapView)host.Shell.MdiWorkspace.SelectedTab.Controls[0];
         }
 
@@ -68,8 +59,6 @@ namespace ResultView.Tests
 
         static void Mouse(ResultMapView map, string what, MouseButtons b, Point p) =>
             Call(map.Map, what, new MouseEventArgs(b, what == "OnMouseDoubleClick" ? 2 : 1, p.X, p.Y, 0));
-
-        static TSPlotView[] Plots(TestHost host) => host.Shell.MdiWorkspace.SmartParts.OfType<TSPlotView>().ToArray();
 
         static string[] Series(TSPlotView plot) =>
             TestHost.Find<LANNOLOR.Chart.TSPlot.TsPlotView>(plot).GetTsData().Select(d => d.ElementId).ToArray();
@@ -126,7 +115,7 @@ namespace ResultView.Tests
                 var map = ShowOnMap(host, Sample, "Water Level");
 
                 Mouse(map, "OnMouseDoubleClick", MouseButtons.Left, At(map, Sample, "N1"));
-                var plot = Plots(host).Single();
+                var plot = host.Views<TSPlotView>().Single();
                 Assert.StartsWith("Ts Plot", host.Shell.MdiWorkspace.SelectedTab.Text);
                 Assert.Equal(new[] { "N1" }, Series(plot));
 
@@ -136,7 +125,7 @@ namespace ResultView.Tests
                 host.Shell.MdiWorkspace.Show(map);
                 Mouse(map, "OnMouseDoubleClick", MouseButtons.Left, At(map, Sample, "N3"));
                 Mouse(map, "OnMouseDoubleClick", MouseButtons.Left, new Point(1, 1));
-                Assert.Equal(new[] { "N1", "N3" }, Series(Plots(host).Single()));
+                Assert.Equal(new[] { "N1", "N3" }, Series(host.Views<TSPlotView>().Single()));
                 host.Shell.CloseProject();
             }
         }
@@ -178,26 +167,26 @@ namespace ResultView.Tests
                 var pick = Node(host, Sample, "Discharge");
 
                 // Only the map with the file's links is offered; cancelling picks nothing.
-                var offered = AnswerDialog(() => Menu(host, pick, "Pick elements from map"), -1);
+                var offered = AnswerDialog(() => host.TreeCommand("Pick elements from map", pick), -1);
                 Assert.Equal(new[] { "New result map", links.MapTitle }, offered);
                 Mouse(links, "OnMouseClick", MouseButtons.Right, Point.Empty);
-                Assert.Empty(Plots(host));
+                Assert.Empty(host.Views<TSPlotView>());
 
-                AnswerDialog(() => Menu(host, pick, "Pick elements from map"), 1);
+                AnswerDialog(() => host.TreeCommand("Pick elements from map", pick), 1);
                 Assert.Same(links, host.Shell.MdiWorkspace.SelectedTab.Controls[0]);
                 Mouse(links, "OnMouseClick", MouseButtons.Left, At(links, Sample, "N2", "N3"));
                 Mouse(links, "OnMouseClick", MouseButtons.Right, Point.Empty);
-                Assert.StartsWith("L2(", Series(Plots(host).Single()).Single());
+                Assert.StartsWith("L2(", Series(host.Views<TSPlotView>().Single()).Single());
 
                 // "New result map" opens a static map of the item set in pick mode.
-                AnswerDialog(() => Menu(host, pick, "Pick elements from map"), 0);
-                var added = Maps(host).Last();
-                Assert.Equal(4, Maps(host).Length);
+                AnswerDialog(() => host.TreeCommand("Pick elements from map", pick), 0);
+                var added = host.Views<ResultMapView>().Last();
+                Assert.Equal(4, host.Views<ResultMapView>().Length);
                 Assert.Equal(new[] { "sample.res:Discharge" }, Layers(added));
                 Assert.False(added.Map.HasDynamic);
                 Mouse(added, "OnMouseClick", MouseButtons.Left, At(added, Sample, "N1", "N2"));
                 Mouse(added, "OnMouseClick", MouseButtons.Right, Point.Empty);
-                Assert.StartsWith("L1(", Series(Plots(host).Last()).Single());
+                Assert.StartsWith("L1(", Series(host.Views<TSPlotView>().Last()).Single());
                 host.Shell.CloseProject();
             }
         }
@@ -214,21 +203,21 @@ namespace ResultView.Tests
                 host.FileControl.TsTocTree.SelectedNode = Node(host, second, "Water Level");
                 TestHost.Find<Button>(both).PerformClick();
 
-                Menu(host, Node(host, Sample), "Remove");
-                Assert.Equal(new[] { both }, Maps(host));
+                host.TreeCommand("Remove", Node(host, Sample));
+                Assert.Equal(new[] { both }, host.Views<ResultMapView>());
                 Assert.Equal(new[] { "maps_tree.res:Water Level" }, Layers(both));
 
                 // Reloading re-reads the file: its new steps reach the animation.
                 int steps = AnimateService.Instance.StepsCount;
                 WriteRes("maps_tree.res", 5, 2033);
-                Menu(host, Node(host, second), "Reload file");
+                host.TreeCommand("Reload file", Node(host, second));
                 Assert.Equal(steps + 2, AnimateService.Instance.StepsCount);
 
                 // Unchecking the item set drops its layer; the map stays open.
                 Node(host, second, "Water Level").Checked = false;
                 TestHost.Pump();
                 Assert.Empty(Layers(both));
-                Assert.Equal(new[] { both }, Maps(host));
+                Assert.Equal(new[] { both }, host.Views<ResultMapView>());
                 host.Shell.CloseProject();
             }
         }
@@ -248,8 +237,8 @@ namespace ResultView.Tests
                 Assert.True(AsyncAnimationManager.AsyncAnimationActivated);
                 Assert.Same(maps[1], ShowOnMap(host, Sample, "Water Level"));
 
-                Menu(host, Node(host, Sample), "Remove");
-                Assert.Empty(Maps(host));
+                host.TreeCommand("Remove", Node(host, Sample));
+                Assert.Empty(host.Views<ResultMapView>());
                 var registered = host.ModuleWorkItem.SmartParts.FindByType<ResultMapView>();
                 Assert.Equal(maps.Take(3), registered);
                 Assert.True(maps[3].IsDisposed);

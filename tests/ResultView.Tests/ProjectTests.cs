@@ -36,7 +36,7 @@ namespace ResultView.Tests
         }
 
         // Runs a tree context-menu command; a dialog it opens gets the text typed and OK.
-        static void Menu(TsFileControl c, string text, string typed = null)
+        static void Menu(TestHost host, string text, string typed = null)
         {
             var t = new Timer { Interval = 50 };
             t.Tick += (s, e) =>
@@ -48,15 +48,8 @@ namespace ResultView.Tests
                 f.DialogResult = DialogResult.OK;
             };
             if (typed != null) t.Start();
-            c.TsTocTree.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
+            host.TreeCommand(text);
             t.Dispose();
-            TestHost.Pump();
-        }
-
-        static TreeNode Node(TsTocTree tree, Func<TreeNode, bool> match)
-        {
-            IEnumerable<TreeNode> All(TreeNodeCollection c) => c.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
-            return All(tree.Nodes).First(match);
         }
 
         [Fact]
@@ -67,7 +60,7 @@ namespace ResultView.Tests
                 string a = TestHost.DataPath("sample.res"), b = SecondFile(), project = Temp("tree.rvp");
                 host.Open(a, b);
                 var tree = host.FileControl.TsTocTree;
-                Menu(host.FileControl, "New folder", "Rain events");
+                Menu(host, "New folder", "Rain events");
                 // The file goes into the folder as a drag onto it does.
                 var root = tree.ExportData();
                 var folder = root.Childs.OfType<TsFolderNode>().Single();
@@ -75,7 +68,7 @@ namespace ResultView.Tests
                 root.Childs.Remove(fileB);
                 folder.Add(fileB);
                 tree.LoadTsTree(root);
-                Node(tree, n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Link && n.Parent.Tag == fileB).Checked = false;
+                host.TreeNodes.First(n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Link && n.Parent.Tag == fileB).Checked = false;
 
                 host.Shell.SaveProject(project);
                 host.Shell.CloseProject();
@@ -102,16 +95,16 @@ namespace ResultView.Tests
                 using (var bmp = new Bitmap(20, 20)) bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
                 host.Open(a);
                 var tree = host.FileControl.TsTocTree;
-                tree.SelectedNode = Node(tree, n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Node);
-                Menu(host.FileControl, "Show on result map");
+                tree.SelectedNode = host.TreeNodes.First(n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Node);
+                Menu(host, "Show on result map");
                 var map = host.ModuleWorkItem.SmartParts.FindByType<ResultMapView>().Single();
                 map.AddBackgroundLayer(png, BackLayerType.Image);
                 var result = map.GetMapLayers().OfType<ResultStyleAppearance>().Single();
                 result.Color = Color.Gold;
                 ((MapSuiteSymbologyPoint)result.MapSuiteSymbology).PointStyles[SymbologyOption.SingleSymbol].PointSize = 12.5;
-                Node(tree, n => (n.Tag as string) == "N1").Checked = true;
-                Node(tree, n => (n.Tag as string) == "N3").Checked = true;
-                Menu(host.FileControl, "Plot time series");
+                host.TreeNodes.First(n => (n.Tag as string) == "N1").Checked = true;
+                host.TreeNodes.First(n => (n.Tag as string) == "N3").Checked = true;
+                Menu(host, "Plot time series");
                 var plot = host.ModuleWorkItem.SmartParts.FindByType<TSPlotView>().Single();
                 var plotCtrl = TestHost.Find<TsPlotView>(plot);
                 var ids = plotCtrl.AllPlottedItems.ToList();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -41,6 +42,24 @@ namespace ResultView.Tests
             return parent.Controls.OfType<T>().FirstOrDefault()
                 ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
         }
+
+        /// <summary>All nodes of the result tree, parents before their children.</summary>
+        public IEnumerable<TreeNode> TreeNodes => All(FileControl.TsTocTree.Nodes);
+
+        static IEnumerable<TreeNode> All(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+
+        /// <summary>Runs a command of the result tree's context menu, on the node when one is given, else on the selected node.</summary>
+        public void TreeCommand(string command, TreeNode node = null)
+        {
+            var tree = FileControl.TsTocTree;
+            if (node != null)
+                tree.SelectedNode = node;
+            tree.ContextMenuStrip.Items.OfType<ToolStripItem>().First(i => i.Text == command).PerformClick();
+            Pump();
+        }
+
+        /// <summary>The views of the type shown in the content workspace.</summary>
+        public T[] Views<T>() => Shell.MdiWorkspace.SmartParts.OfType<T>().ToArray();
 
         public void Open(params string[] paths)
         {

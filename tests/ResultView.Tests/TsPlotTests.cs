@@ -29,14 +29,6 @@ namespace ResultView.Tests
             return n;
         }
 
-        static void Menu(TestHost h, string text)
-        {
-            h.FileControl.TsTocTree.ContextMenuStrip.Items.OfType<ToolStripItem>().First(i => i.Text == text).PerformClick();
-            TestHost.Pump();
-        }
-
-        static TSPlotView[] Plots(TestHost h) => h.Shell.MdiWorkspace.SmartParts.OfType<TSPlotView>().ToArray();
-
         static TsPlotView Chart(TSPlotView v) => TestHost.Find<TsPlotView>(v);
 
         static void AltShiftA(TSPlotView v) =>
@@ -50,10 +42,10 @@ namespace ResultView.Tests
             {
                 Node(h, "sample.res", "Water Level (Node)", "N2").Checked = true;
                 Node(h, "sample.res", "Discharge (Link)", "L1").Checked = true;
-                Menu(h, "Plot time series");
+                h.TreeCommand("Plot time series");
 
                 Assert.StartsWith("Ts Plot (", h.Shell.MdiWorkspace.SelectedTab.Text);
-                var data = Chart(Plots(h).Single()).GetTsData().ToDictionary(d => d.ElementId);
+                var data = Chart(h.Views<TSPlotView>().Single()).GetTsData().ToDictionary(d => d.ElementId);
                 Assert.Equal(new[] { "N2", "L1(N1 -> N2)0", "L1(N1 -> N2)50", "L1(N1 -> N2)100" }, data.Keys);
                 var n2 = data["N2"];
                 Assert.Equal("m", n2.Unit);
@@ -74,9 +66,9 @@ namespace ResultView.Tests
             using (var h = Start())
             {
                 h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Water Level (Node)", "N1");
-                Menu(h, "Plot time series");
-                Menu(h, "Plot time series");
-                var plots = Plots(h);
+                h.TreeCommand("Plot time series");
+                h.TreeCommand("Plot time series");
+                var plots = h.Views<TSPlotView>();
                 AltShiftA(plots[0]);
                 AltShiftA(plots[1]);
                 var ws = h.Shell.MdiWorkspace;
@@ -102,8 +94,8 @@ namespace ResultView.Tests
             {
                 Node(h, "sample.res", "Water Level (Node)", "N1").Checked = true;
                 Node(h, "sample.res", "Discharge (Link)", "L1").Checked = true;
-                Menu(h, "Plot time series");
-                var plot = Plots(h).Single();
+                h.TreeCommand("Plot time series");
+                var plot = h.Views<TSPlotView>().Single();
                 var chart = Chart(plot);
 
                 Node(h, "sample.res", "Discharge (Link)").Checked = false;
@@ -113,17 +105,17 @@ namespace ResultView.Tests
                 Assert.Equal(10.287, left.YValues[1]);
 
                 h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res");
-                Menu(h, "Reload file");
+                h.TreeCommand("Reload file");
                 Assert.Equal(10.287, chart.GetTsData().Single().YValues[1]);
 
-                Menu(h, "Remove");
+                h.TreeCommand("Remove");
                 Assert.Empty(chart.AllPlottedItems);
-                Assert.Empty(Plots(h));
+                Assert.Empty(h.Views<TSPlotView>());
 
                 h.Open(Sample);
                 h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Water Level (Node)", "N3");
-                Menu(h, "Plot time series");
-                Assert.Same(plot, Plots(h).Single());
+                h.TreeCommand("Plot time series");
+                Assert.Same(plot, h.Views<TSPlotView>().Single());
             }
         }
     }
