@@ -24,7 +24,6 @@ namespace ResultView.Tests
 
         public AnimationTests()
         {
-            Fresh();
             _host = new TestHost();
             _host.Open(TestHost.DataPath("sample.res"));
         }
@@ -32,18 +31,6 @@ namespace ResultView.Tests
         public void Dispose()
         {
             _host.Dispose();
-            Fresh();
-        }
-
-        static void Fresh()
-        {
-            Svc.OnAnimationStateChanged(AnimateState.AnimationStop);
-            foreach (var f in typeof(AnimateService).GetFields(Any))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(Svc, null);
-                else if (f.GetValue(Svc) is IDictionary d) d.Clear();
-            typeof(AnimateService).GetProperty("CurrentAnimateInfo").SetValue(Svc, null);
-            typeof(AnimateService).GetProperty("AnimationState").SetValue(Svc, AnimateState.Initialized);
-            Svc.Interval = 200;
         }
 
         ToolStrip Group => _host.Shell.AnimationPage.Controls.OfType<RibbonPageGroup>().Single();

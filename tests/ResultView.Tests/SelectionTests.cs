@@ -15,9 +15,6 @@ namespace ResultView.Tests
         [Fact]
         public void SelectionsPassBetweenTreeMapAndModelData()
         {
-            // Tree presenters of earlier hosts stay subscribed to the singleton: start clean.
-            foreach (var f in typeof(SelectionService).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(SelectionService.Instance, null);
             using (var host = new TestHost())
             {
                 var svc = SelectionService.Instance;

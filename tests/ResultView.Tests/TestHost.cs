@@ -1,12 +1,16 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AmeliaShell;
 using LANNOLOR.Amelia.ResultView.Interface;
 using LANNOLOR.Amelia.ResultView.Views;
 using LANNOLOR.ResultPresenter.ResultTocControl;
+using LANNOLOR.ResultPresenter.ResultTocControl.Interface;
+using LANNOLOR.Services;
 using Microsoft.Practices.CompositeUI;
 
 namespace ResultView.Tests
@@ -19,10 +23,30 @@ namespace ResultView.Tests
 
         public TestHost()
         {
+            ResetSingletons();
             Form = new MainForm(Shell);
             Shell.Start();
             Form.Show();
             Pump();
+        }
+
+        /// <summary>
+        /// Views of earlier hosts in this process stay subscribed to the process-wide animation and
+        /// selection services: each host starts with them as a new process has them.
+        /// </summary>
+        static void ResetSingletons()
+        {
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            var animation = AnimateService.Instance;
+            animation.OnAnimationStateChanged(AnimateState.AnimationStop);
+            foreach (var f in typeof(AnimateService).GetFields(any))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(animation, null);
+                else if (f.GetValue(animation) is IDictionary d) d.Clear();
+            typeof(AnimateService).GetProperty("CurrentAnimateInfo").SetValue(animation, null);
+            typeof(AnimateService).GetProperty("AnimationState").SetValue(animation, AnimateState.Initialized);
+            animation.Interval = 200;
+            foreach (var f in typeof(SelectionService).GetFields(any))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(SelectionService.Instance, null);
         }
 
         public static string DataPath(string name)
