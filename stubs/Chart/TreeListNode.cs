@@ -1,6 +1,4 @@
 // Stand-in for the DevExpress tree-list node: here a view of one node of the plot legend (a WinForms TreeNode).
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace DevExpress.XtraTreeList.Nodes
@@ -14,8 +12,6 @@ namespace DevExpress.XtraTreeList.Nodes
         public object Tag => _node.Tag;
 
         public TreeListNode FirstNode => _node.FirstNode == null ? null : new TreeListNode(_node.FirstNode);
-
-        public IList<TreeListNode> Nodes => _node.Nodes.Cast<TreeNode>().Select(n => new TreeListNode(n)).ToList();
 
         // The legend has one column (index 0 or name "Name"): the node's text.
         public object this[object column] => Equals(column, 0) || Equals(column, "Name") ? _node.Text : null;

@@ -17,7 +17,7 @@ namespace LANNOLOR.LayoutIO
     [Serializable]
     public class CommonLayoutManager
     {
-        public Dictionary<string, Dictionary<string, object>> Sections = new Dictionary<string, Dictionary<string, object>>();
+        internal Dictionary<string, Dictionary<string, object>> Sections = new Dictionary<string, Dictionary<string, object>>();
 
         public Dictionary<string, object> ItemLayoutProperties(string section)
         {

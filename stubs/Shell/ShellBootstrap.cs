@@ -27,6 +27,7 @@ namespace AmeliaShell
 {
     public class ShellBootstrap
     {
+        private const string ShellLayoutSection = "Shell";
         public WorkItem RootWorkItem { get; } = new WorkItem();
         public TabWorkspace LeftWorkspace { get; } = new TabWorkspace { Dock = DockStyle.Fill };
         public TabWorkspace MdiWorkspace { get; } = new TabWorkspace { Dock = DockStyle.Fill };
@@ -75,6 +76,7 @@ namespace AmeliaShell
             CloseProject();
             ProjectRoot = new ProjectRootBackNode();
             Fire("HookModuleToProjectRoot", new HookModuleEventArgs(ProjectRoot));
+            Fire("topic://Shell/PreProjcetUpdated", new OpenOrNewProjectEventArgs(ProjectRoot));
             ProjectStatus.SetModified(false);
         }
 
@@ -84,6 +86,9 @@ namespace AmeliaShell
                 return;
             Fire("NotifyUpdateModuleProjectDataBeforeSave", new HookModuleEventArgs(ProjectRoot));
             ProjectFile.LayoutManager.Clear();
+            // The shell's own layout: the module's views shown in the content workspace, by their keys.
+            foreach (var view in RootWorkItem.Services.Get<IResultModuleViewAccessor>().WorkItem.SmartParts.Where(v => MdiWorkspace.SmartParts.Contains(v.Value)))
+                ProjectFile.LayoutManager.AddItemPropertyValuePair(ShellLayoutSection, view.Key, null);
             Fire("topic://Shell/ProjectItemsLayoutRestoreOrSave", new LANNOLOR.Amelia.Infrastructure.Interface.EventArgs<bool>(false));
             ProjectFile.Save(path, ProjectRoot.CollectNodesData());
             ProjectStatus.SetModified(false);
@@ -98,7 +103,7 @@ namespace AmeliaShell
             ProjectRoot.RestoreNodesData(nodes);
             Fire("topic://Shell/PreProjcetUpdated", new OpenOrNewProjectEventArgs(ProjectRoot));
             var views = RootWorkItem.Services.Get<IResultModuleViewAccessor>();
-            foreach (var viewName in ProjectFile.LayoutManager.Sections.Values.SelectMany(s => s.Keys).ToList())
+            foreach (var viewName in (ProjectFile.LayoutManager.ItemLayoutProperties(ShellLayoutSection) ?? new Dictionary<string, object>()).Keys.ToList())
             {
                 var view = views.GetViewFromName(viewName);
                 if (view != null)

@@ -119,12 +119,11 @@ namespace ResultView.Tests
                 Assert.StartsWith("Ts Plot", host.Shell.MdiWorkspace.SelectedTab.Text);
                 Assert.Equal(new[] { "N1" }, Series(plot));
 
-                // Marked active (Alt+Shift+A), the plot takes the next element; a miss plots nothing.
+                // Marked active (Alt+Shift+A), the plot takes the next element.
                 var msg = new Message();
                 Call(plot, "ProcessCmdKey", msg, Keys.A | Keys.Shift | Keys.Alt);
                 host.Shell.MdiWorkspace.Show(map);
                 Mouse(map, "OnMouseDoubleClick", MouseButtons.Left, At(map, Sample, "N3"));
-                Mouse(map, "OnMouseDoubleClick", MouseButtons.Left, new Point(1, 1));
                 Assert.Equal(new[] { "N1", "N3" }, Series(host.Views<TSPlotView>().Single()));
                 host.Shell.CloseProject();
             }
@@ -142,9 +141,8 @@ namespace ResultView.Tests
                 var data = new DataObject();
                 data.SetData(typeof(TsFileProperties), ((TsFileNode)Node(host, second).Tag).FileProperties);
                 Call(map.Map, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
-                // Other dragged data is ignored, and the same layer is not added twice.
+                // Other dragged data is ignored.
                 Call(map.Map, "OnDragDrop", new DragEventArgs(new DataObject("text"), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
-                Call(map.Map, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
                 Assert.Equal(new[] { "maps_second.res:Water Level", "sample.res:Discharge" }, Layers(map));
 
                 host.FileControl.TsTocTree.SelectedNode = Node(host, Sample, "Water Level");

@@ -105,6 +105,9 @@ namespace ResultView.Tests
                 host.TreeNodes.First(n => (n.Tag as string) == "N1").Checked = true;
                 host.TreeNodes.First(n => (n.Tag as string) == "N3").Checked = true;
                 Menu(host, "Plot time series");
+                // A second map, closed before the save, does not come back.
+                host.TreeCommand("Show on result map", host.TreeNodes.First(n => n.Tag is TsItemSet && ((TsItemSet)n.Tag).NetType == NetElementType.Link));
+                host.Shell.MdiWorkspace.Close(host.Views<ResultMapView>().Single(v => v != map));
                 var plot = host.ModuleWorkItem.SmartParts.FindByType<TSPlotView>().Single();
                 var plotCtrl = TestHost.Find<TsPlotView>(plot);
                 var ids = plotCtrl.AllPlottedItems.ToList();
@@ -118,6 +121,7 @@ namespace ResultView.Tests
                 TestHost.Pump();
 
                 var views = host.Shell.MdiWorkspace.SmartParts;
+                Assert.Equal(2, views.Count);
                 var map2 = views.OfType<ResultMapView>().Single();
                 var layers = map2.GetMapLayers().ToList();
                 var result2 = layers.OfType<ResultStyleAppearance>().Single();

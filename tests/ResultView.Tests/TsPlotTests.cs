@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -6,6 +7,7 @@ using LANNOLOR.Amelia.ResultView.Views;
 using LANNOLOR.Chart.TSPlot;
 using LANNOLOR.ResultPresenter.ResultDataService.Interface;
 using LANNOLOR.ResultPresenter.ResultTocControl;
+using LANNOLOR.ResultPresenter.ResultTocControl.Interface.TreeNodeData;
 using Xunit;
 
 namespace ResultView.Tests
@@ -30,6 +32,9 @@ namespace ResultView.Tests
         }
 
         static TsPlotView Chart(TSPlotView v) => TestHost.Find<TsPlotView>(v);
+
+        static void Call(object o, string name, object arg) =>
+            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new[] { arg });
 
         static void AltShiftA(TSPlotView v) =>
             typeof(TSPlotView).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -61,7 +66,7 @@ namespace ResultView.Tests
         }
 
         [Fact]
-        public void ActivePlotTakesRoutedSeriesAndANewUnitGoesToTheSecondAxis()
+        public void AltShiftAMarksOnlyThatPlotActive()
         {
             using (var h = Start())
             {
@@ -71,49 +76,70 @@ namespace ResultView.Tests
                 var plots = h.Views<TSPlotView>();
                 AltShiftA(plots[0]);
                 AltShiftA(plots[1]);
-                var ws = h.Shell.MdiWorkspace;
-                Assert.Equal(new[] { false, true }, ws.TabPages.Cast<TabPage>().Select(p => p.Text.EndsWith(" <Active>")));
+                Assert.Equal(new[] { false, true }, h.Shell.MdiWorkspace.TabPages.Cast<TabPage>().Select(p => p.Text.EndsWith(" <Active>")));
+            }
+        }
 
-                var ids = new[]
-                {
-                    new TsDataId(Sample, new TsItemSet("Discharge", NetElementType.Link), "L2", 40),
-                    new TsDataId(Sample, new TsItemSet("Water Level", NetElementType.Node), "N3", double.NaN)
-                };
-                Assert.True(TSPlotView.TryAdd2Active(ws, h.Tree.GetTsDataAdd2TsPlot(ids)));
+        // A result file dropped from the tree and the legend's "Add selected items" add the tree's chosen
+        // elements: a new unit goes to axis 1, a plotted unit to its axis.
+        [Fact]
+        public void DroppedFileAndLegendAddBringTheChosenElements()
+        {
+            using (var h = Start())
+            {
+                h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Water Level (Node)", "N1");
+                h.TreeCommand("Plot time series");
+                var chart = Chart(h.Views<TSPlotView>().Single());
 
-                Assert.Single(Chart(plots[0]).AllPlottedItems);
-                var axes = Chart(plots[1]).TSDict.ToDictionary(kv => kv.Key.Name, kv => kv.Value.YAxis);
-                Assert.Equal(new[] { 0, 1, 0 }, new[] { "Water Level N1", "Discharge L2 40", "Water Level N3" }.Select(n => axes[n]));
+                h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Discharge (Link)", "L2");
+                var data = new DataObject();
+                data.SetData(typeof(TsFileProperties), ((TsFileNode)Node(h, "sample.res").Tag).FileProperties);
+                Call(chart, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+
+                h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Water Level (Node)", "N3");
+                var legend = TestHost.Find<TreeView>(chart);
+                Call(legend, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(legend.Nodes[0], MouseButtons.Right, 1, 0, 0));
+                ((ContextMenuStrip)typeof(TsPlotView).GetField("_menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart))
+                    .Items.Cast<ToolStripItem>().First(i => i.Text == "Add selected items").PerformClick();
+
+                var axes = chart.TSDict.ToDictionary(kv => kv.Key.Name, kv => kv.Value.YAxis);
+                Assert.Equal(new[] { "Water Level N1", "Discharge L2 0", "Discharge L2 40", "Discharge L2 80", "Discharge L2 120", "Water Level N3" }, axes.Keys);
+                Assert.Equal(new[] { 0, 1, 1, 1, 1, 0 }, axes.Values);
             }
         }
 
         [Fact]
         public void TreeChangesUpdateThePlotAndCloseItWhenNothingIsLeft()
         {
-            using (var h = Start())
+            var file = Path.Combine(Path.GetTempPath(), "reload.res");
+            File.Copy(Sample, file, true);
+            using (var h = new TestHost())
             {
-                Node(h, "sample.res", "Water Level (Node)", "N1").Checked = true;
-                Node(h, "sample.res", "Discharge (Link)", "L1").Checked = true;
+                h.Open(file);
+                Node(h, "reload.res", "Water Level (Node)", "N1").Checked = true;
+                Node(h, "reload.res", "Discharge (Link)", "L1").Checked = true;
                 h.TreeCommand("Plot time series");
                 var plot = h.Views<TSPlotView>().Single();
                 var chart = Chart(plot);
 
-                Node(h, "sample.res", "Discharge (Link)").Checked = false;
+                Node(h, "reload.res", "Discharge (Link)").Checked = false;
                 TestHost.Pump();
                 var left = chart.GetTsData().Single();
                 Assert.Equal("Water Level N1", left.Name);
                 Assert.Equal(10.287, left.YValues[1]);
 
-                h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res");
+                // A rerun rewrites the file; reloading it brings the new values to the plot.
+                File.WriteAllText(file, File.ReadAllText(file).Replace("N1 10.000 10.287", "N1 10.000 12.5"));
+                h.FileControl.TsTocTree.SelectedNode = Node(h, "reload.res");
                 h.TreeCommand("Reload file");
-                Assert.Equal(10.287, chart.GetTsData().Single().YValues[1]);
+                Assert.Equal(12.5, chart.GetTsData().Single().YValues[1]);
 
                 h.TreeCommand("Remove");
                 Assert.Empty(chart.AllPlottedItems);
                 Assert.Empty(h.Views<TSPlotView>());
 
-                h.Open(Sample);
-                h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Water Level (Node)", "N3");
+                h.Open(file);
+                h.FileControl.TsTocTree.SelectedNode = Node(h, "reload.res", "Water Level (Node)", "N3");
                 h.TreeCommand("Plot time series");
                 Assert.Same(plot, h.Views<TSPlotView>().Single());
             }
