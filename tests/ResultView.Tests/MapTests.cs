@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using LANNOLOR.Amelia.ResultView.Views;
 using LANNOLOR.Chart.Map.ResultMapWithToc;
@@ -46,19 +45,16 @@ namespace ResultView.Tests
         static string[] Layers(ResultMapView map) =>
             map.GetMapLayers().OfType<ResultStyleAppearance>().Select(a => Path.GetFileName(a.GetResultLayer().FilePath) + ":" + a.GetResultLayer().ItemSet.Item).ToArray();
 
-        static object Call(object o, string name, params object[] args) =>
-            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(o, args);
-
         // The screen point midway between the given nodes of the file on the map.
         static Point At(ResultMapView map, string file, params string[] nodes)
         {
             var ds = ServiceLocator.Get<IDiscreteService<IResultDataset, string>>("ResultDataService.TsContainerService").Get(file);
-            var pts = nodes.Select(n => (PointF)Call(map.Map, "ToScreen", ds.GetNodeLocation(n))).ToList();
+            var pts = nodes.Select(n => (PointF)TestHost.Call(map.Map, "ToScreen", ds.GetNodeLocation(n))).ToList();
             return Point.Round(new PointF(pts.Average(p => p.X), pts.Average(p => p.Y)));
         }
 
         static void Mouse(ResultMapView map, string what, MouseButtons b, Point p) =>
-            Call(map.Map, what, new MouseEventArgs(b, what == "OnMouseDoubleClick" ? 2 : 1, p.X, p.Y, 0));
+            TestHost.Call(map.Map, what, new MouseEventArgs(b, what == "OnMouseDoubleClick" ? 2 : 1, p.X, p.Y, 0));
 
         static string[] Series(TSPlotView plot) =>
             TestHost.Find<LANNOLOR.Chart.TSPlot.TsPlotView>(plot).GetTsData().Select(d => d.ElementId).ToArray();
@@ -121,7 +117,7 @@ namespace ResultView.Tests
 
                 // Marked active (Alt+Shift+A), the plot takes the next element.
                 var msg = new Message();
-                Call(plot, "ProcessCmdKey", msg, Keys.A | Keys.Shift | Keys.Alt);
+                TestHost.Call(plot, "ProcessCmdKey", msg, Keys.A | Keys.Shift | Keys.Alt);
                 host.Shell.MdiWorkspace.Show(map);
                 Mouse(map, "OnMouseDoubleClick", MouseButtons.Left, At(map, Sample, "N3"));
                 Assert.Equal(new[] { "N1", "N3" }, Series(host.Views<TSPlotView>().Single()));
@@ -140,9 +136,9 @@ namespace ResultView.Tests
 
                 var data = new DataObject();
                 data.SetData(typeof(TsFileProperties), ((TsFileNode)Node(host, second).Tag).FileProperties);
-                Call(map.Map, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                TestHost.Call(map.Map, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
                 // Other dragged data is ignored.
-                Call(map.Map, "OnDragDrop", new DragEventArgs(new DataObject("text"), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                TestHost.Call(map.Map, "OnDragDrop", new DragEventArgs(new DataObject("text"), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
                 Assert.Equal(new[] { "maps_second.res:Water Level", "sample.res:Discharge" }, Layers(map));
 
                 host.FileControl.TsTocTree.SelectedNode = Node(host, Sample, "Water Level");

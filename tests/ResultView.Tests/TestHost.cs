@@ -67,6 +67,10 @@ namespace ResultView.Tests
                 ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
         }
 
+        /// <summary>Calls an instance method, public or not, as the control's own input would.</summary>
+        public static object Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(o, args);
+
         /// <summary>All nodes of the result tree, parents before their children.</summary>
         public IEnumerable<TreeNode> TreeNodes => All(FileControl.TsTocTree.Nodes);
 

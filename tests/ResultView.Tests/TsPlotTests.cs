@@ -33,12 +33,7 @@ namespace ResultView.Tests
 
         static TsPlotView Chart(TSPlotView v) => TestHost.Find<TsPlotView>(v);
 
-        static void Call(object o, string name, object arg) =>
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new[] { arg });
-
-        static void AltShiftA(TSPlotView v) =>
-            typeof(TSPlotView).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(v, new object[] { new Message(), Keys.A | Keys.Shift | Keys.Alt });
+        static void AltShiftA(TSPlotView v) => TestHost.Call(v, "ProcessCmdKey", new Message(), Keys.A | Keys.Shift | Keys.Alt);
 
         [Fact]
         public void PlotTimeSeriesOpensATabWithConvertedValuesDeleteValuesAndLinkPointLabels()
@@ -94,11 +89,11 @@ namespace ResultView.Tests
                 h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Discharge (Link)", "L2");
                 var data = new DataObject();
                 data.SetData(typeof(TsFileProperties), ((TsFileNode)Node(h, "sample.res").Tag).FileProperties);
-                Call(chart, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                TestHost.Call(chart, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
 
                 h.FileControl.TsTocTree.SelectedNode = Node(h, "sample.res", "Water Level (Node)", "N3");
                 var legend = TestHost.Find<TreeView>(chart);
-                Call(legend, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(legend.Nodes[0], MouseButtons.Right, 1, 0, 0));
+                TestHost.Call(legend, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(legend.Nodes[0], MouseButtons.Right, 1, 0, 0));
                 ((ContextMenuStrip)typeof(TsPlotView).GetField("_menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart))
                     .Items.Cast<ToolStripItem>().First(i => i.Text == "Add selected items").PerformClick();
 
