@@ -46,8 +46,8 @@ namespace LANNOLOR.Amelia.ResultView
                 featureStyleSettingDict.Add("outline_thickness", pointFeatureStyle.OutlineThickness);
                 featureStyleSettingDict.Add("layer_transparency", pointFeatureStyle.Transparency);
                 featureStyleSettingDict.Add("symbol_style", pointFeatureStyle.SymbolStyle);
-                // The bitmap is only written when present, and the reader never reads "bitmap" or
-                // "symbol_style", so these values are not restored.
+                // The bitmap is only written when present, and the reader never reads "bitmap", so
+                // it is not restored.
                 if (pointFeatureStyle.Bitmap != null)
                     featureStyleSettingDict.Add("bitmap", pointFeatureStyle.Bitmap.BitmapName ?? string.Empty);
             }
@@ -104,8 +104,7 @@ namespace LANNOLOR.Amelia.ResultView
                     defaultSettingDict.Add(key, settingDict);
                 }
 
-                // "color_range" is only added when a ramp exists, but the reader indexes this key
-                // directly. A missing ramp therefore makes reading throw KeyNotFoundException.
+                // "color_range" is only added when a ramp exists; the reader treats it as optional.
                 if (defaultSetting.GraduatedColorRamp != null)
                 {
                     var colorRangeDict = new Dictionary<string, object>()
@@ -117,8 +116,7 @@ namespace LANNOLOR.Amelia.ResultView
                     defaultSettingDict.Add("color_range", colorRangeDict);
                 }
 
-                // The same applies to "size_range": it is written only when present, but always
-                // indexed when read.
+                // The same applies to "size_range": it is written only when present.
                 if (defaultSetting.GraduatedSizeRange != null)
                 {
                     var sizeRangeDict = new Dictionary<string, object>()
@@ -249,8 +247,8 @@ namespace LANNOLOR.Amelia.ResultView
                 var symbolField = string.IsNullOrEmpty(mapClassSymbology.SymbolField) ? string.Empty : mapClassSymbology.SymbolField;
                 classifySettings.Add("symbol_field", symbolField);
 
-                // When SpecifiedSymbols is null, "classify_no" is left out, and reading then
-                // throws on that key.
+                // When SpecifiedSymbols is null, "classify_no" is left out, and the reader then
+                // restores no categories.
                 if (mapClassSymbology.SpecifiedSymbols != null)
                 {
                     classifySettings.Add("classify_no", mapClassSymbology.SpecifiedSymbols.Count);
@@ -318,6 +316,7 @@ namespace LANNOLOR.Amelia.ResultView
                         var pointStyle = (PointSymbolType)featureStyleProps["point_style"];
                         var outlineThickNess = (int)featureStyleProps["outline_thickness"];
                         var transparency = (int)featureStyleProps["layer_transparency"];
+                        var symbolStyle = (SymbolStyle)featureStyleProps["symbol_style"];
 
                         // If the factory returns an object of another shape, the values are read
                         // but dropped, and the bare instance is returned.
@@ -330,6 +329,7 @@ namespace LANNOLOR.Amelia.ResultView
                             pointStyleInstance.PointStyle = pointStyle;      // Style 
                             pointStyleInstance.OutlineThickness = outlineThickNess;
                             pointStyleInstance.Transparency = transparency;
+                            pointStyleInstance.SymbolStyle = symbolStyle;
                         }
                     }
                     break;
@@ -440,7 +440,7 @@ namespace LANNOLOR.Amelia.ResultView
                         defaultSetting.PointStyles.Add(pointStyleType, _DeserializeFeatureStyle(featurestyleDict) as ISymbologyPointFeatureStyle);
                     }
 
-                    var colorRangeDict = defaultSettingDict["color_range"] as Dictionary<string, object>;
+                    var colorRangeDict = defaultSettingDict.ContainsKey("color_range") ? defaultSettingDict["color_range"] as Dictionary<string, object> : null;
                     if (colorRangeDict != null)
                     {
                         // This assumes the fresh instance already holds a non-null
@@ -450,7 +450,7 @@ namespace LANNOLOR.Amelia.ResultView
                         defaultSetting.GraduatedColorRamp.Invert = (bool)colorRangeDict["invert"];
                     }
 
-                    var sizeRangeDict = defaultSettingDict["size_range"] as Dictionary<string, object>;
+                    var sizeRangeDict = defaultSettingDict.ContainsKey("size_range") ? defaultSettingDict["size_range"] as Dictionary<string, object> : null;
                     if (sizeRangeDict != null)
                     {
                         defaultSetting.GraduatedSizeRange.SizeFrom = (int)sizeRangeDict["size_from"];
@@ -482,7 +482,7 @@ namespace LANNOLOR.Amelia.ResultView
                         defaultSetting.PolylineStyles.Add(lineStyleType, _DeserializeFeatureStyle(lineStyle) as ISymbologyPolylineFeatureStyle);
                     }
 
-                    var colorRangeDict = defaultSettingDict["color_range"] as Dictionary<string, object>;
+                    var colorRangeDict = defaultSettingDict.ContainsKey("color_range") ? defaultSettingDict["color_range"] as Dictionary<string, object> : null;
                     if (colorRangeDict != null)
                     {
                         defaultSetting.GraduatedColorRamp.ColorRamp.FromColor = (Color)colorRangeDict["color_from"];
@@ -490,7 +490,7 @@ namespace LANNOLOR.Amelia.ResultView
                         defaultSetting.GraduatedColorRamp.Invert = (bool)colorRangeDict["invert"];
                     }
 
-                    var sizeRangeDict = defaultSettingDict["size_range"] as Dictionary<string, object>;
+                    var sizeRangeDict = defaultSettingDict.ContainsKey("size_range") ? defaultSettingDict["size_range"] as Dictionary<string, object> : null;
                     if (sizeRangeDict != null)
                     {
                         defaultSetting.GraduatedThicknessRange.SizeFrom = (int)sizeRangeDict["size_from"];
@@ -524,7 +524,7 @@ namespace LANNOLOR.Amelia.ResultView
 
                     }
 
-                    var colorRangeDict = defaultSettingDict["color_range"] as Dictionary<string, object>;
+                    var colorRangeDict = defaultSettingDict.ContainsKey("color_range") ? defaultSettingDict["color_range"] as Dictionary<string, object> : null;
                     if (colorRangeDict != null)
                     {
                         defaultSetting.GraduatedColorRamp.ColorRamp.FromColor = (Color)colorRangeDict["color_from"];
@@ -545,7 +545,7 @@ namespace LANNOLOR.Amelia.ResultView
                     // in saved order, category 1 first.
                     categorySettings.SpecifiedSymbols.Clear();
 
-                    var categorySettingNumber = (int)classifySettings["classify_no"];
+                    var categorySettingNumber = classifySettings.ContainsKey("classify_no") ? (int)classifySettings["classify_no"] : 0;
 
                     for (int i = 0; i < categorySettingNumber; i++)
                     {

@@ -372,9 +372,9 @@ namespace LANNOLOR.Amelia.ResultView
         public void saveToAvi_ItemClick(object sender, System.EventArgs e)
         {
             var targetWorkspace = WorkItem.Workspaces["ShellMdiContentWorkspace"];
-            // Takes any registered map view, shown or hidden. The export dialog is opened for it
-            // only when the animation has steps.
-            var resultMapView = WorkItem.SmartParts.FindByType<ResultMapView>().FirstOrDefault();
+            // Takes a map view shown in the content workspace; closed views kept cached are
+            // skipped. The export dialog is opened for it only when the animation has steps.
+            var resultMapView = targetWorkspace.SmartParts.OfType<ResultMapView>().FirstOrDefault();
             if (resultMapView == null)
             {
                 MessageBox.Show("There are no result map views, no animation can be found.");

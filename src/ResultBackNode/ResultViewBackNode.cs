@@ -119,10 +119,12 @@ namespace LANNOLOR.Amelia.ResultView.ResultBackNode
 
         /// <summary>
         /// Copies TS file properties into the saved form; the TsType enum is stored as int, and
-        /// each TsItemSet key is stored as its Save2String text.
+        /// each TsItemSet key is stored as its Save2String text. No properties are saved as null.
         /// </summary>
         private ProjectResultTsFileProperties _SerializeFileProps(LANNOLOR.ResultPresenter.ResultDataService.Interface.TsFileProperties tsFileProps)
         {
+            if (tsFileProps == null)
+                return null;
             ProjectResultTsFileProperties fileProperties = new ProjectResultTsFileProperties()
                                                                {
                                                                    BeginDate = tsFileProps.BeginDate,

@@ -99,11 +99,12 @@ namespace LANNOLOR.Amelia.ResultView.UtilTools
                 return;
             }
 
+            AviFile.AviManager aviManager = null;
             try
             {
                 var animRectangle = _resultMapView.GetAnimationRectangle();
                 
-                var aviManager = 
+                aviManager = 
                     new AviFile.AviManager(textBoxAviFileName.Text, false);
 
                 // Buffer size assumes 3 bytes per pixel, matching Format24bppRgb; for 200x100 that
@@ -141,7 +142,10 @@ namespace LANNOLOR.Amelia.ResultView.UtilTools
             }
             catch (Exception ex)
             {
-                // On failure the dialog stays open so the user can change settings and retry.
+                // On failure the file is closed and the dialog stays open so the user can change
+                // settings and retry.
+                if (aviManager != null)
+                    aviManager.Close();
                 System.Windows.Forms.MessageBox.Show(Properties.Resources.AviSaveError + " " + ex.Message);
                 return;
             }

@@ -161,10 +161,11 @@ namespace LANNOLOR.Amelia.ResultView.Views
          }
          catch (KeyNotFoundException)
          {
-            // A KeyNotFoundException means the item is missing from the result data; the list is
-            // left empty but is still passed on below.
+            // A KeyNotFoundException means the item is missing from the result data; nothing is
+            // plotted.
             MessageBox.Show(this,Resources.ResultTreeView_NewTsPlot_Data_error_in_result_file, Resources.MessageBox_Error,
                   MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            return;
          }
 
          if (!TSPlotView.TryAdd2Active(_presenter.WorkItem.Workspaces["ShellMdiContentWorkspace"], plotDatas))

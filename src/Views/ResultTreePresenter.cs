@@ -186,9 +186,8 @@ namespace LANNOLOR.Amelia.ResultView.Views
          var resultRootNode =
             e.RootBackNode.GetModuleActiveRootBackNode(ProjectFileReaderEnum.ProjectResult) as IResultBackNode;
          _BuildTocTreeFromBackNode(resultRootNode);
-         // The build step tolerates a null root, but this line does not, so a project without a
-         // result root node throws here.
-         View.LoadTreeData((object)resultRootNode.TocNode as TsTocRootNode);
+         // A project without a result root node loads an empty tree.
+         View.LoadTreeData((object)resultRootNode?.TocNode as TsTocRootNode);
       }
 
       /// <summary>

@@ -143,13 +143,19 @@ namespace ResultView.Tests
         [Fact]
         public void SaveToAviWritesTheChosenStepsAsFrames()
         {
+            // A map closed before (kept cached) is not the one saved.
+            Tree("Water Level", "Show on result map");
+            var closed = Maps.Single();
             Tree("Discharge", "Show on result map");
+            _host.Shell.MdiWorkspace.Close(closed);
+            object saving = null;
             var path = Path.Combine(Path.GetTempPath(), "anim-test.avi");
             File.Delete(path);
             var saved = new List<int>();
             Svc.TimeStepMoved += (s, e) => saved.Add(e.Item.StepNo1);
             Modal(() => Btn(6).PerformClick(), f =>
             {
+                saving = f.GetType().GetField("_resultMapView", Any).GetValue(f);
                 Set(f, "numericUpDownStartTS", "3");
                 Set(f, "numericUpDownSaveEvery", "2");
                 Set(f, "numericUpDownFPS", "5");
@@ -157,6 +163,7 @@ namespace ResultView.Tests
                 ((Button)f.Controls.Find("buttonSaveAvi", true)[0]).PerformClick();
             });
             Assert.Empty(_messages);
+            Assert.Same(Maps.Single(), saving);
             Assert.Equal(new[] { 3, 5, 7, 9, 11, 13 }, saved);
 
             // The frame rate, frame count and frame size handed to the writer, as the file's main header holds them.
@@ -172,9 +179,14 @@ namespace ResultView.Tests
         {
             Modal(() => Btn(6).PerformClick(), f => f.Close());
             Tree("Discharge", "Show on result map");
-            _host.Shell.MdiWorkspace.Close(Maps.Single()); // the map stays cached, without steps
+            _host.Shell.MdiWorkspace.Close(Maps.Single()); // the map stays cached, but is no shown map
             Modal(() => Btn(6).PerformClick(), f => f.Close());
-            Assert.Equal(new[] { "There are no result map views, no animation can be found.", "There are no animation steps." }, _messages);
+            var empty = _host.Shell.RootWorkItem.Services.Get<LANNOLOR.Amelia.ResultView.Interface.IResultModuleViewAccessor>().GetViewFromName("ResultMapAtY2024D1H2M3S4");
+            _host.Shell.MdiWorkspace.Show(empty); // a map without layers has no steps
+            Modal(() => Btn(6).PerformClick(), f => f.Close());
+            _host.Shell.MdiWorkspace.Close(empty);
+            const string noMap = "There are no result map views, no animation can be found.";
+            Assert.Equal(new[] { noMap, noMap, "There are no animation steps." }, _messages);
             _messages.Clear();
 
             Tree("Discharge", "Show on result map");

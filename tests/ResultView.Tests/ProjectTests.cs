@@ -8,6 +8,9 @@ using LANNOLOR.Amelia.ResultView;
 using LANNOLOR.Amelia.ResultView.Interface;
 using LANNOLOR.Amelia.ResultView.Views;
 using LANNOLOR.Amelia.ProjectNodeData.Interface;
+using LANNOLOR.Amelia.ProjectNodeData.ResultViewCommon;
+using LANNOLOR.Amelia.Infrastructure.Interface;
+using LANNOLOR.Amelia.SharedComponents.BackNode;
 using ResultLayer = LANNOLOR.Chart.Map.ResultMapViewThinkgeo.ResultLayer;
 using LANNOLOR.Chart.TOC.Interface;
 using LANNOLOR.MapSuite.UserControls.Symbology.MockupData;
@@ -73,6 +76,9 @@ namespace ResultView.Tests
                 host.Shell.SaveProject(project);
                 host.Shell.CloseProject();
                 Assert.Empty(tree.ExportData().Childs);
+                // A project whose root holds no result node shows an empty tree.
+                host.Shell.Fire("topic://Shell/PreProjcetUpdated", new OpenOrNewProjectEventArgs(new ProjectRootBackNode()));
+                Assert.Empty(host.FileControl.TsTocTree.ExportData().Childs);
                 host.Shell.OpenProject(project);
 
                 root = host.FileControl.TsTocTree.ExportData();
@@ -83,6 +89,15 @@ namespace ResultView.Tests
                 Assert.Equal(fileB.FileProperties.TimeStep, back.FileProperties.TimeStep);
                 Assert.Equal(fileB.FileProperties.DataTypesContained.OrderBy(k => k.Key.ToString()), back.FileProperties.DataTypesContained.OrderBy(k => k.Key.ToString()));
                 Assert.Contains(false, back.FileProperties.DataTypesContained.Values);
+
+                // File nodes saved without their properties open and save again, also when the file cannot be read.
+                var nodes = host.Shell.ProjectFile.Load(project);
+                foreach (var data in nodes.Values.OfType<ProjectResultFileData>()) data.FileProperties = null;
+                nodes.Values.OfType<ProjectResultFileData>().Single(d => d.FilePath == b).FilePath = Temp("moved.res");
+                host.Shell.ProjectFile.Save(project, nodes);
+                host.Shell.OpenProject(project);
+                host.Shell.SaveProject(project);
+                Assert.Equal(1, host.Shell.ProjectFile.Load(project).Values.OfType<ProjectResultFileData>().Count(d => d.FileProperties == null));
             }
         }
 
@@ -139,6 +154,12 @@ namespace ResultView.Tests
         static IEnumerable<string> Flat(object v, string path) => v is IDictionary<string, object> d
             ? d.Where(kv => kv.Key != "layer_id").SelectMany(kv => Flat(kv.Value, path + "/" + kv.Key)) : new[] { path + "=" + v };
 
+        static void Strip(Dictionary<string, object> d, params string[] keys)
+        {
+            foreach (var k in keys) d.Remove(k);
+            foreach (var inner in d.Values.OfType<Dictionary<string, object>>()) Strip(inner, keys);
+        }
+
         // Point, line and area symbologies (default styles, categories, labels) of result layers, and the
         // feature-file and colour-raster symbologies of background layers, come back from the project file.
         [Fact]
@@ -180,6 +201,12 @@ namespace ResultView.Tests
                 var loaded = (Dictionary<string, object>)host.Shell.ProjectFile.LayoutManager.ItemLayoutProperties("Test")["map"];
                 var back = serializer.SerializeStypeAppearance(serializer.DeserializeStypeAppearance(map, loaded));
                 Assert.Equal(Flat(saved, "").OrderBy(x => x), Flat(back, "").OrderBy(x => x));
+
+                // Saved while the colour ramp, size range or category list was null, these keys are absent.
+                Strip(loaded, "color_range", "size_range", "classify_no");
+                var read = serializer.DeserializeStypeAppearance(map, loaded).OfType<ResultStyleAppearance>().ToList();
+                Assert.Equal(3, read.Count);
+                Assert.All(read, r => Assert.Equal("Id", ((ISymbologyLabel)r.MapSuiteSymbology).LabelField));
             }
         }
     }
