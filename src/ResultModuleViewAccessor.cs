@@ -29,8 +29,7 @@ namespace LANNOLOR.Amelia.ResultView
         /// </summary>
         public object GetViewFromName(string viewName)
         {
-            object obj = _workItem.SmartParts.Contains(viewName) ? this.WorkItem.SmartParts[viewName] : this.CreateViewFromName(viewName);
-            return obj;
+            return _workItem.SmartParts.Contains(viewName) ? this.WorkItem.SmartParts[viewName] : this.CreateViewFromName(viewName);
         }
 
         public object CreateViewFromName(string viewName)

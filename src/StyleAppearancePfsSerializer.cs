@@ -306,11 +306,11 @@ namespace LANNOLOR.Amelia.ResultView
                         appearance.Title = (string)styleSectionPropValues["Title"];
                         appearance.Width = (int)styleSectionPropValues["Width"];
                         // Properties inherited from IStyleAppearanceBase
-                        ((IStyleAppearanceBase)appearance).SourceIndex = (int)styleSectionPropValues["SourceIndex"];
-                        ((IStyleAppearanceBase)appearance).Target = (string)styleSectionPropValues["Target"];
-                        ((IStyleAppearanceBase)appearance).TocGroupName = (string)styleSectionPropValues["TocGroupName"];
-                        ((IStyleAppearanceBase)appearance).TocSource = (string)styleSectionPropValues["TocSource"];
-                        ((IStyleAppearanceBase)appearance).Visible = (bool)styleSectionPropValues["Visible"];
+                        appearance.SourceIndex = (int)styleSectionPropValues["SourceIndex"];
+                        appearance.Target = (string)styleSectionPropValues["Target"];
+                        appearance.TocGroupName = (string)styleSectionPropValues["TocGroupName"];
+                        appearance.TocSource = (string)styleSectionPropValues["TocSource"];
+                        appearance.Visible = (bool)styleSectionPropValues["Visible"];
                         // The symbology is restored after the common properties so that it is not
                         // overwritten by them.
                         if (appearance is ResultStyleAppearance)

@@ -19,7 +19,7 @@ namespace LANNOLOR.Amelia.ResultView.UtilTools
         {
             try
             {
-                eTopic.Fire(sender, (EventArgs)e, workItem, scope);
+                eTopic.Fire(sender, e, workItem, scope);
             }
             catch (EventTopicException eventex)
             {

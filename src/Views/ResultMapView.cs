@@ -72,7 +72,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
          var sTsFiles = _presenter.WorkItem.Services.Get<IResultManagerService>();
          // A null file asks the result service for its default layer; only the first returned
          // layer is shown.
-         var mLayers = sTsFiles.GetTsDataAdd2ResultMap((TsFileProperties)null);
+         var mLayers = sTsFiles.GetTsDataAdd2ResultMap(null);
          var mLayer = mLayers.FirstOrDefault();
          if (mLayer == null) return;
          mapViewControl.DisplayResult(mLayer,0);
@@ -107,8 +107,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
       /// </summary>
       void mapViewControl_OnDroppedObject(object sender, DragEventArgs e)
       {
-         var data = e.Data.GetData(typeof(TsFileProperties));
-         var tsFile = data as TsFileProperties;
+         var tsFile = e.Data.GetData(typeof(TsFileProperties)) as TsFileProperties;
          if (tsFile == null) return;
          
          var sTsFiles = _presenter.WorkItem.Services.Get<IResultManagerService>();
@@ -157,7 +156,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
          {
             // The wait form opened here is not closed in this method.
             SplashScreenManager.ShowDefaultWaitForm(ParentForm, true,true, null, "Creating TS plot ...");
-            plotDatas.Add(LANNOLOR.Amelia.ResultView.UtilTools.PlotDataHelper.GetPlotData(dataset, e.Item));
+            plotDatas.Add(PlotDataHelper.GetPlotData(dataset, e.Item));
          }
          catch (KeyNotFoundException)
          {

@@ -104,7 +104,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
 
             foreach (var netTable in _geometryTablesDic)
             {
-               var sel = ((DataModule.Interface.Services.IMSSelectionTable)(object)dataProvider["m_Selection"]).GetSelectionForTable(id, netTable.Key);
+               var sel = ((DataModule.Interface.Services.IMSSelectionTable)dataProvider["m_Selection"]).GetSelectionForTable(id, netTable.Key);
                // Dictionary.Add throws on a duplicate key, so the caller must pass data that holds
                // none of these element types yet.
                data.Add(netTable.Value, sel);
@@ -130,7 +130,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
       {
          var dataProvider = WorkItem.Services.Get<DataModule.Interface.Services.IDataTableContainer>();
          if (dataProvider == null || dataProvider.DataSource == null) return;
-         var selList = ((DataModule.Interface.Services.IMSSelectionTable)(object)dataProvider["m_Selection"]).GetSelectionList();
+         var selList = ((DataModule.Interface.Services.IMSSelectionTable)dataProvider["m_Selection"]).GetSelectionList();
          foreach (var selection in selList)
          {
             e.Item.Add(selection);
@@ -187,7 +187,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
             e.RootBackNode.GetModuleActiveRootBackNode(ProjectFileReaderEnum.ProjectResult) as IResultBackNode;
          _BuildTocTreeFromBackNode(resultRootNode);
          // A project without a result root node loads an empty tree.
-         View.LoadTreeData((object)resultRootNode?.TocNode as TsTocRootNode);
+         View.LoadTreeData(resultRootNode?.TocNode as TsTocRootNode);
       }
 
       /// <summary>
@@ -202,7 +202,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
             {
                // A sub node that is not an IResultBackNode becomes null and throws on the next
                // line.
-               var pResultNode = (object)rootResultBackNode.GetSubNode(i) as IResultBackNode;
+               var pResultNode = rootResultBackNode.GetSubNode(i) as IResultBackNode;
                rootResultBackNode.TocNode.Add(pResultNode.TocNode);
                _BuildTocTreeFromBackNode(pResultNode);
             }

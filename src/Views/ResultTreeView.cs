@@ -241,7 +241,7 @@ namespace LANNOLOR.Amelia.ResultView.Views {
             var runItemEnable = statusDict[AniBarButton.Pause] || statusDict[AniBarButton.Run];
             foreach (var kv in AniButtonsMapping) {
                 var btn = kv.Value;
-                if ((int)AniBarButton.Prev == (int)kv.Key || (int)AniBarButton.Next == (int)kv.Key) {
+                if (AniBarButton.Prev == kv.Key || AniBarButton.Next == kv.Key) {
                     btn.Enabled = runItemEnable;
                     btn.Tag = kv.Key;
                 } else if (AniBarButton.Run == kv.Key) {

@@ -245,7 +245,6 @@ namespace LANNOLOR.Amelia.ResultView.Views
 
         public void HandleAnimationStateChanged(object sender, Services.EventArgs<AnimateState> e)
         {
-            var state = e.Item;
         }
 
         public void HandleTimeStepMoved(object sender, Services.EventArgs<AnimateInfo> e)
