@@ -78,17 +78,17 @@ namespace LANNOLOR.Amelia.ResultView
                 #endregion
                 if (featureData.PolygonSymbology != null)
                 {
-                    var polygypnSymbol = featureData.PolygonSymbology;
-                    var symbolPolyghonddic = new Dictionary<string, object>
+                    var polygonSymbol = featureData.PolygonSymbology;
+                    var symbolPolygonDic = new Dictionary<string, object>
                                   {
-                                      { "feature_type", polygypnSymbol.FeatureType},
-                                      { "fill_color", polygypnSymbol.FillColor},
-                                      { "outline_color", polygypnSymbol.OutlineColor},
-                                      { "line_thickness", polygypnSymbol.LineThickness},
-                                      { "outline_style", polygypnSymbol.OutlineStyle},
-                                      { "layer_transparency", polygypnSymbol.Transparency},
+                                      { "feature_type", polygonSymbol.FeatureType},
+                                      { "fill_color", polygonSymbol.FillColor},
+                                      { "outline_color", polygonSymbol.OutlineColor},
+                                      { "line_thickness", polygonSymbol.LineThickness},
+                                      { "outline_style", polygonSymbol.OutlineStyle},
+                                      { "layer_transparency", polygonSymbol.Transparency},
                                   };
-                    symbolBasicDic.Add("symbol_polygon", symbolPolyghonddic);
+                    symbolBasicDic.Add("symbol_polygon", symbolPolygonDic);
                 }
             }
             else if (uiData is IImageLayerSymbology)
@@ -259,12 +259,12 @@ namespace LANNOLOR.Amelia.ResultView
                         mzResult.ColorPaletteOption = (ColorPaletteOption)symbolDic["palette_option"];
                         mzResult.Transparency = (int)symbolDic["transparency"];
                         mzResult.MzChartRasterType=(CustomMzChartRasterType)symbolDic["raster_type"];
-                        var palletteDic = symbolDic["mzpalette"] as DictionaryPfsNode;
-                        if (palletteDic != null)
+                        var paletteDic = symbolDic["mzpalette"] as DictionaryPfsNode;
+                        if (paletteDic != null)
                         {
                             // If the palette node does not hold an MzPalette, the palette is set
                             // to null.
-                            mzResult.Palette = palletteDic.Instance as MzPalette;
+                            mzResult.Palette = paletteDic.Instance as MzPalette;
                         }
                     }
                     break;

@@ -132,14 +132,14 @@ namespace LANNOLOR.Amelia.ResultView
                 var defaultSetting = symbologyDefaultSetting as ISymbologyPolylineDefaultSetting;
                 int index = 1;
                 defaultSettingDict.Add("default_no", defaultSetting.PolylineStyles.Count);
-                foreach (var pointStyle in defaultSetting.PolylineStyles)
+                foreach (var polylineStyle in defaultSetting.PolylineStyles)
                 {
                     var key = string.Format("default_setting_{0}", index++);
 
                     var settingDict = new Dictionary<string, object>()
                     {
-                        {"symbology_type", pointStyle.Key},
-                        {"feature_style", _GetFeatureStyleProperties(pointStyle.Value)}
+                        {"symbology_type", polylineStyle.Key},
+                        {"feature_style", _GetFeatureStyleProperties(polylineStyle.Value)}
                     };
 
                     defaultSettingDict.Add(key, settingDict);

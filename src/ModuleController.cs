@@ -177,10 +177,10 @@ namespace LANNOLOR.Amelia.ResultView
             var mdiWorkspace = WorkItem.Workspaces["ShellMdiContentWorkspace"];
             // Closing a result view in the MDI workspace must clear it and, for maps, rebuild the
             // animation.
-            mdiWorkspace.SmartPartClosing += tWorkspace_SmartPartClosing;
+            mdiWorkspace.SmartPartClosing += mdiWorkspace_SmartPartClosing;
         }
 
-        void tWorkspace_SmartPartClosing(object sender, WorkspaceCancelEventArgs e)
+        void mdiWorkspace_SmartPartClosing(object sender, WorkspaceCancelEventArgs e)
         {
             var resultView = e.SmartPart as IResultView;
             if(resultView == null)

@@ -229,10 +229,10 @@ namespace LANNOLOR.Amelia.ResultView.ResultBackNode
 
         protected override void NewTocNode()
         {
-            ProjectResultFolderData projectFileData = NodeProjectData as ProjectResultFolderData;
-            if (projectFileData != null)
+            ProjectResultFolderData projectFolderData = NodeProjectData as ProjectResultFolderData;
+            if (projectFolderData != null)
             {
-                TocNode = new TsFolderNode(projectFileData.Name);
+                TocNode = new TsFolderNode(projectFolderData.Name);
             }
         }
 

@@ -36,7 +36,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
          InitializeComponent();
          mapViewControl.OnDroppedObject += mapViewControl_OnDroppedObject;
          mapViewControl.OnAddItem += mapViewControl_OnAddItem;
-         mapViewControl.MapView.DisplayTsData += mapView1_DisplayTsData;     
+         mapViewControl.MapView.DisplayTsData += MapView_DisplayTsData;     
          mapViewControl.MapView.AnimationTargetChanged += MapView_AnimationTargetChanged; 
       }
 
@@ -46,33 +46,33 @@ namespace LANNOLOR.Amelia.ResultView.Views
       /// </summary>
       private void MapView_AnimationTargetChanged(object sender, EventArgs e)
       {
-         var bs = _presenter.WorkItem.Workspaces["ShellMdiContentWorkspace"];
-         if (!bs.SmartParts.Contains(this))
+         var mdiWorkspace = _presenter.WorkItem.Workspaces["ShellMdiContentWorkspace"];
+         if (!mdiWorkspace.SmartParts.Contains(this))
             return;
 
-         var ai = AnimateService.Instance.CurrentAnimateInfo;
-         if (ai == null || ai.Axes == null) return;
+         var aniInfo = AnimateService.Instance.CurrentAnimateInfo;
+         if (aniInfo == null || aniInfo.Axes == null) return;
          // The animation bar is reset only in the Initialized state, so a running animation keeps
          // its bar position.
          if (AnimateService.Instance.AnimationState == AnimateState.Initialized)
          {
             // Update AnimationBar
-            var rtv = _presenter.WorkItem.Workspaces["LeftTabWorkspace"].SmartParts.
+            var resultTreeView = _presenter.WorkItem.Workspaces["LeftTabWorkspace"].SmartParts.
                OfType<ResultTreeView>().FirstOrDefault();
-            if (rtv != null)
-               rtv.AnimationBarReset();
+            if (resultTreeView != null)
+               resultTreeView.AnimationBarReset();
          }
 
          ModuleController.PrepareToAnimation(
-            bs.SmartParts.OfType<ResultMapView>(), ai.Axes.StepsCount, true);
+            mdiWorkspace.SmartParts.OfType<ResultMapView>(), aniInfo.Axes.StepsCount, true);
       }
 
       void mapViewControl_OnAddItem(object sender, IStyleAppearance e)
       {
-         var sTsFiles = _presenter.WorkItem.Services.Get<IResultManagerService>();
+         var resultManagerService = _presenter.WorkItem.Services.Get<IResultManagerService>();
          // A null file asks the result service for its default layer; only the first returned
          // layer is shown.
-         var mLayers = sTsFiles.GetTsDataAdd2ResultMap(null);
+         var mLayers = resultManagerService.GetTsDataAdd2ResultMap(null);
          var mLayer = mLayers.FirstOrDefault();
          if (mLayer == null) return;
          mapViewControl.DisplayResult(mLayer,0);
@@ -110,8 +110,8 @@ namespace LANNOLOR.Amelia.ResultView.Views
          var tsFile = e.Data.GetData(typeof(TsFileProperties)) as TsFileProperties;
          if (tsFile == null) return;
          
-         var sTsFiles = _presenter.WorkItem.Services.Get<IResultManagerService>();
-         var mLayers = sTsFiles.GetTsDataAdd2ResultMap(tsFile);
+         var resultManagerService = _presenter.WorkItem.Services.Get<IResultManagerService>();
+         var mLayers = resultManagerService.GetTsDataAdd2ResultMap(tsFile);
          var mLayer = mLayers.FirstOrDefault();
          if (mLayer == null) return;
          mapViewControl.DisplayResult(mLayer,0);
@@ -146,7 +146,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
       /// Builds a time-series plot for the picked item and adds it to the active plot view, or
       /// fires a global "TimeSeriesPlot" event when none can take it.
       /// </summary>
-      void mapView1_DisplayTsData(object sender, LANNOLOR.Services.EventArgs<TsDataId> e)
+      void MapView_DisplayTsData(object sender, LANNOLOR.Services.EventArgs<TsDataId> e)
       {
          if (e.Item == null) return;
          var dataset = _presenter.WorkItem.Services.Get<IDiscreteService<IResultDataset, string>>();
@@ -174,8 +174,8 @@ namespace LANNOLOR.Amelia.ResultView.Views
 
       public void RestoreResultMap(IList<IStyleAppearance> savedLayers)
       {
-         var sTsFiles = _presenter.WorkItem.Services.Get<IResultManagerService>();
-         var tsFiles = sTsFiles.GetAllTsFilesOpened();
+         var resultManagerService = _presenter.WorkItem.Services.Get<IResultManagerService>();
+         var tsFiles = resultManagerService.GetAllTsFilesOpened();
          
          mapViewControl.RestoreResultLayers(savedLayers, tsFiles);
       }

@@ -216,8 +216,8 @@ namespace LANNOLOR.Amelia.ResultView.Views {
             // Converts the slider's tenths back to a 1-based step number. For example, 20 steps at
             // value 5 gives fPercentVal 0.5, and 10 + 1 = 11. At value 10 it gives 20 with no +1,
             // so the last step is reachable and the result never exceeds TotalTimeSteps.
-            var num2T = (int)(animationBar1.TotalTimeSteps * fPercentVal) + ((fPercentVal < 1.0) ? 1 : 0);
-            animationBar1.AxisTimeNum = num2T;
+            var stepNo = (int)(animationBar1.TotalTimeSteps * fPercentVal) + ((fPercentVal < 1.0) ? 1 : 0);
+            animationBar1.AxisTimeNum = stepNo;
 
             animationBar1.UpdateButtonState(-1);
 

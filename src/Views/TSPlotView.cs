@@ -99,8 +99,8 @@ namespace LANNOLOR.Amelia.ResultView.Views
         {
             // Plots into the first active panel only and returns true; false means the caller must
             // show the data elsewhere.
-            var hasActiveView = targetWorkspace.SmartParts.OfType<TSPlotView>().Where(v => v.IsActiveView);
-            foreach (var activeView in hasActiveView)
+            var activeViews = targetWorkspace.SmartParts.OfType<TSPlotView>().Where(v => v.IsActiveView);
+            foreach (var activeView in activeViews)
             {
                 activeView.PlotTimeSeries(tsData);
                 return true;
@@ -153,8 +153,8 @@ namespace LANNOLOR.Amelia.ResultView.Views
             // to TimeSeriesDataEx.Parse.
             for (int i = 0; i < tsDataCount; i++)
             {
-                var tsdined = savedPlotItems[string.Format("TsData{0}", i)] as IDictionary<string, object>;
-                tsDataList.Add(TimeSeriesDataEx.Parse(tsdined));
+                var tsDataDict = savedPlotItems[string.Format("TsData{0}", i)] as IDictionary<string, object>;
+                tsDataList.Add(TimeSeriesDataEx.Parse(tsDataDict));
             }
 
             #endregion Ts Data
@@ -167,12 +167,12 @@ namespace LANNOLOR.Amelia.ResultView.Views
             // failing the whole restore; a duplicate target name makes styles.Add throw.
             for (int i = 0; i < targetCount; i++)
             {
-                var csUnDined = savedPlotItems[string.Format("ChartStyle{0}", i)] as Dictionary<string, object>;
+                var chartStyleDict = savedPlotItems[string.Format("ChartStyle{0}", i)] as Dictionary<string, object>;
                 var target = savedPlotItems[string.Format("Target{0}", i)] as string;
 
-                if (csUnDined != null && target != null)
+                if (chartStyleDict != null && target != null)
                 {
-                    styles.Add(target, PropertyIoHelper.Read(csUnDined));
+                    styles.Add(target, PropertyIoHelper.Read(chartStyleDict));
                 }
             }
 
@@ -266,8 +266,8 @@ namespace LANNOLOR.Amelia.ResultView.Views
         {
             // Only plotted items that belong to one of the changed files are handled; with none,
             // the event is ignored.
-            var fromTremove = this.tsPlotCtrl.AllPlottedItems.Where(id => e.TsFileList.Any(f => TsDataId.IdBelongFile(id, f.FilePath))).ToList();
-            if (fromTremove.Count < 1)
+            var affectedItems = this.tsPlotCtrl.AllPlottedItems.Where(id => e.TsFileList.Any(f => TsDataId.IdBelongFile(id, f.FilePath))).ToList();
+            if (affectedItems.Count < 1)
                 return;
 
             var tsServer = _presenter.WorkItem.Services.Get<IDiscreteService<IResultDataset, string>>();
@@ -275,7 +275,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
             #region intercept remove
             if (e.Action == TsNodeAction.FileRemoved)
             {
-                this.RemoveTsItems(fromTremove);
+                this.RemoveTsItems(affectedItems);
                 return;
             }
             #endregion
@@ -288,7 +288,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
                 // holds, and their plotted series are removed.
                 var tsItems = file.DataTypesContained.Where(ts => ts.Value == false).Select(ts => ts.Key);
 
-                var removedTs = ProviderMikeHelper.GetMatched(tsItems, fromTremove);
+                var removedTs = ProviderMikeHelper.GetMatched(tsItems, affectedItems);
                 // When the removal leaves nothing plotted, the panel has already been closed, so
                 // no update is attempted.
                 if (this.RemoveTsItems(removedTs) > 0)
@@ -297,7 +297,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
                     // that is when at least one of the first step, last step or step is non-zero.
                     if (file.FirstTimeStep != 0 || file.LastTimeStep != 0 || file.TimeStep != 0)
                     {
-                        var updateRemaining = fromTremove.Where(ts => !removedTs.Contains(ts)).Select(tsIt => TSPlotViewPresenter.ConvertTsData(PlotDataHelper.GetPlotData(tsServer, tsIt)) as TimeSeriesDataEx).ToList();
+                        var updateRemaining = affectedItems.Where(ts => !removedTs.Contains(ts)).Select(tsIt => TSPlotViewPresenter.ConvertTsData(PlotDataHelper.GetPlotData(tsServer, tsIt)) as TimeSeriesDataEx).ToList();
                         this.tsPlotCtrl.UpdateTsData(updateRemaining);
                     }
                 }
@@ -311,7 +311,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
             {
                 // After a rename or move, every affected series is re-read through the result
                 // service so it points at the new location.
-                var renamedTs = fromTremove.Select(id => TSPlotViewPresenter.ConvertTsData(PlotDataHelper.GetPlotData(tsServer, id)) as TimeSeriesDataEx).ToList();
+                var renamedTs = affectedItems.Select(id => TSPlotViewPresenter.ConvertTsData(PlotDataHelper.GetPlotData(tsServer, id)) as TimeSeriesDataEx).ToList();
                 this.tsPlotCtrl.UpdateTsData(renamedTs);
             }
             #endregion

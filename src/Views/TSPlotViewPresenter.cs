@@ -143,7 +143,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
         /// <summary>
         /// With no file properties nothing is fetched or plotted.
         /// </summary>
-        public void AddDroppedItem(TreeListNode targerNode, TsFileProperties tsFileProperties)
+        public void AddDroppedItem(TreeListNode targetNode, TsFileProperties tsFileProperties)
         {
             if (tsFileProperties == null)
                 return;
@@ -151,9 +151,9 @@ namespace LANNOLOR.Amelia.ResultView.Views
             var tsd = resultManagerService.GetTsDataAdd2TsPlot(tsFileProperties);
             foreach (var tsData in tsd)
             {
-                if (targerNode != null)
+                if (targetNode != null)
                 {
-                    var node = targerNode;
+                    var node = targetNode;
                     // Walks down first children only until a node tagged with a style is found;
                     // sibling branches are never searched.
                     while (node != null && !(node.Tag is IStyleAppearanceBase))
@@ -162,7 +162,7 @@ namespace LANNOLOR.Amelia.ResultView.Views
                             }
                     // Falls back to the dropped node's first column text when no styled descendant
                     // exists.
-                    tsData.Target = node == null ? Convert.ToString(targerNode[0]) : ((IStyleAppearanceBase)node.Tag).Target;
+                    tsData.Target = node == null ? Convert.ToString(targetNode[0]) : ((IStyleAppearanceBase)node.Tag).Target;
                 }
             }
             View.PlotTimeSeries(tsd);

@@ -149,11 +149,11 @@ namespace LANNOLOR.Amelia.ResultViewModule.ResultBackNode
             // The dictionary is cleared and refilled, so every call returns the same instance that
             // earlier callers may still hold.
             _projectDatas.Clear();
-            _UpdateNodeGeoStyle(this);
+            _CollectNodesData(this);
             return _projectDatas;
         }
 
-        private void _UpdateNodeGeoStyle(IResultBackNode backNode)
+        private void _CollectNodesData(IResultBackNode backNode)
         {
             if (backNode == null)
             {
@@ -171,7 +171,7 @@ namespace LANNOLOR.Amelia.ResultViewModule.ResultBackNode
                     {
                         _projectDatas.Add(subNode.NodeSectionName, subNode.BackNodeProjectData);
                     }
-                    _UpdateNodeGeoStyle(subNode);
+                    _CollectNodesData(subNode);
                 }
             }
         }
